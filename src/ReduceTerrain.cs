@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+
+public class ReduceTerrain : MonoBehaviour
+{
+	/// <summary>
+	/// Only modelQualityLevel 0 and 1 change detail settings; at 2 and above only shadows are
+	/// turned off.
+	/// </summary>
+	void Awake ()
+    {
+        var terrain = this.GetComponent<Terrain>();
+        if (!terrain)
+        {
+            return;
+        }
+
+        int qualityLevel = GameOptions.modelQualityLevel;
+
+        // Shadows are cast only below level 2, so they are switched off at the highest quality
+        // levels.
+        terrain.castShadows = qualityLevel < 2;
+
+        if (qualityLevel == 0)
+        {
+            terrain.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.Off;
+            terrain.detailObjectDistance = 16.0f;
+            terrain.detailObjectDensity = 0.2f;
+        }
+        else if (qualityLevel == 1)
+        {
+            terrain.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.Simple;
+            terrain.detailObjectDistance = 40.0f;
+            terrain.detailObjectDensity = 0.6f;
+        }
+    }
+}

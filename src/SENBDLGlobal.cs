@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public static class SENBDLGlobal
+{
+	public static Quaternion sphereOfCubesRotation;
+	public static SENBDLMainCube mainCube;
+	public static float timeScale = 1.0f;
+}
