@@ -262,7 +262,7 @@ public class AssemblyLaser : PlayerLaser
 	}
 	private void updateControllerLaserInput() {
 		for (int i = 0 ; i < lasers.Length ; ++i) {
-			Vector2 joyPos = ControllerLaserHelper.GetJoyPos(i);
+			Vector2 joyPos = ControllerLaserHelper.GetJoyPos(i, false);
 			// The default scale (0,1) discards horizontal stick input.
 			joyPos.Scale(controllerInputScale);
 			// Moves 10% of the way to the stick position each fixed step, as low-pass smoothing.

@@ -279,7 +279,7 @@ public class CalibrationMenu : MonoBehaviour {
         if (firstUpdate) {
             // The source tells FrontMenu whether calibration was opened from the options menu or
             // from the first-run flow.
-            FrontMenu.Source source = sComingFromOptions ? FrontMenu.Source.CalibrationMenu2 : FrontMenu.Source.CalibrationMenu1;
+            FrontMenu.Source source = sComingFromOptions ? FrontMenu.Source.CalibrationMenu : FrontMenu.Source.Boot;
             FrontMenu.StartLoading(source);
             firstUpdate = false;
         }

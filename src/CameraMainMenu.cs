@@ -21,7 +21,7 @@ public class CameraMainMenu : MainMenu {
 
     private void Awake() {
         base.Awake();
-        this.scoresButton.cachedGameObject.SetActive(MainMenu.areScoresAvailable);
+        this.scoresButton.cachedGameObject.SetActive(areScoresAvailable);
         this.mFrontMenu = UnityEngine.Object.FindObjectOfType<FrontMenu>();
     }
 

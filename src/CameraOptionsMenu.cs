@@ -149,7 +149,7 @@ public class CameraOptionsMenu : OptionsMenu
     public void OnReconfigureDepth()
     {
         if (!allowInput) { return; }
-        // Tells CalibrationMenu to report CalibrationMenu2 as its source so it returns to the
+        // Tells CalibrationMenu to report CalibrationMenu as its source so it returns to the
         // options menu.
         CalibrationMenu.sComingFromOptions = true;
 

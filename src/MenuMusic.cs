@@ -1,13 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public enum MenuMusicState {
-	kLevel1,
-	kLevel2,
-	kLevel3,
-	kNone,
-}
-
 /// <summary>
 /// Plays one of three looping menu tracks and cross-fades to a new one over a tempo-based time.
 /// </summary>

@@ -34,11 +34,11 @@ public class MergePhase : PhaseManager {
 		base.Start();
 	}
 	
-	void StartPhase () {
+	public override void StartPhase () {
 		base.StartPhase();
 	}
 	
-	void StopPhase () {
+	public override void StopPhase () {
 		if (!IsPhaseActive()) {
 			return;
 		}

@@ -116,6 +116,10 @@ public enum MusicBand
 	kF8Sharp,
 	kG8,
 	kG8Sharp,
+
+	// Ranges that BeatValue reads: general notes across octaves, then single notes
+	kMidrangeSpectra = kA,
+	kHighSpectra = kA3,
 }
 
 internal enum MusicBandMode

@@ -17,4 +17,5 @@ public enum ThreePartMusicState
 	kOutro,
 	kAbort,
 	kDone,
+	kInit,
 }

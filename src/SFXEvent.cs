@@ -4,7 +4,7 @@ using UnityEngine;
 public class SFXEvent
 {
 	[UnityEngine.SerializeField]
-	public SFX sfx = null;
+	public SFX sfx = SFX.kNone;
 
 	// our playlist
 	public ModalRoundRobin robin;
