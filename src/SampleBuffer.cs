@@ -46,17 +46,15 @@ public class SampleBuffer
 
             // calculate the time offset
             float actualTimeoff = (float)(timeoff % clipSec);
-            // Sample offset counts interleaved values, so a stereo clip at 0.5 s and 44100 Hz
-            // gives 0.5 * 44100 * 2 = 44100.
-            int offsamp = (int)(actualTimeoff * clip.frequency * clip.channels);
+            int offsamp = (int)(actualTimeoff * clip.frequency);
 
 			if (stereo) {
 				float[] s = new float[2 * len];
 				// GetData starts at offsamp with no wrap handling here, unlike AccumulateMono.
 				clip.GetData(s, offsamp);
-				// Registers this buffer with the native side; it must stay alive until
-				// prefft_batchaccumulate runs, which the original list keeps referenced.
-				prefft_addsamples(s, len, gains[j]);
+				// The native side copies all 2 * len interleaved values of this buffer into its
+				// batch at once, as it keeps no pointer to a managed array.
+				prefft_addsamples(s, 2 * len, gains[j]);
 				fft.checkError();
 				original.Add(s);
 			} else {
@@ -69,7 +67,7 @@ public class SampleBuffer
 				prefft_stereoizemono(s, len, stereoized);
 				fft.checkError();
 
-				prefft_addsamples(stereoized, len, gains[j]);
+				prefft_addsamples(stereoized, 2 * len, gains[j]);
 				fft.checkError();
 
 				original.Add(stereoized);
@@ -117,9 +115,7 @@ public class SampleBuffer
             double clipSec = clip.length;
 
             // calculate the time offset
-            int offsamp = (int)(timeoff * clip.frequency * clip.channels);
-            // Wraps the offset into the clip; for a stereo clip this reduces an interleaved count
-            // by a frame count as written.
+            int offsamp = (int)(timeoff * clip.frequency);
             offsamp %= clip.samples;
 
             float seconds = ((float)len) / ((float)clip.frequency);
@@ -154,8 +150,8 @@ public class SampleBuffer
 				float[] stereo = new float[2 * len];
 
 				// Need to check if we've gone over the end.
-				if (offsamp + 2 * len > clip.samples) {
-					int firstpos = clip.samples - offsamp;
+				if (offsamp + len > clip.samples) {
+					int firstpos = 2 * (clip.samples - offsamp);
 					float[] firstpart = new float[firstpos];
 					clip.GetData(firstpart, offsamp);
 

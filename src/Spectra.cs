@@ -57,13 +57,11 @@ public class Spectra : IDisposable
         return spectrum;
     }
 
-    /// <summary>
-    /// Unlike the other factories, this one sets only sp and never builds the spectra view.
-    /// </summary>
     public static Spectra Create(RawSpectra raw)
     {
         var spectrum = new Spectra();
         spectrum.sp = raw.CreateSpectra();
+        spectrum.spectra = new ComplexArray(Spectra_Samples(spectrum.sp), Spectra_NumSamples(spectrum.sp));
         return spectrum;
     }
 

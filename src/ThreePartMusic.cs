@@ -186,8 +186,8 @@ public class ThreePartMusic : MonoBehaviour, MusicInterface
           // time to try to exit?
           if (breakLoop)
           {
-            float mark = loop.length - outroTrans;
-            float howClose = mark - srcs[0].time;
+            mark = loop.length - outroTrans;
+            howClose = mark - srcs[0].time;
 
             if (howClose < 0.025f)
             {
