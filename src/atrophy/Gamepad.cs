@@ -346,12 +346,16 @@ namespace atrophy
 			get { return NativeInput_GetNumConnectedGamepads (); }
 		}
 
+		// kept in fields so the garbage collector cannot reclaim them while native code holds them
+		static readonly NativeDecl.DeviceCallback sDidConnect = Native_OnDidConnect, sWillDisconnect = Native_OnWillDisconnect;
+		static readonly NativeDecl.ButtonCallback sButtonDown = Native_OnButtonDown, sButtonUp = Native_OnButtonUp;
+
 		static void ConfigureCallbacks()
 		{
-			NativeInput_SetOnGamepadDidConnect (Native_OnDidConnect);
-			NativeInput_SetOnGamepadWillDisconnect (Native_OnWillDisconnect);
-			NativeInput_SetOnGamepadButtonDown (Native_OnButtonDown);
-			NativeInput_SetOnGamepadButtonUp (Native_OnButtonUp);
+			NativeInput_SetOnGamepadDidConnect (sDidConnect);
+			NativeInput_SetOnGamepadWillDisconnect (sWillDisconnect);
+			NativeInput_SetOnGamepadButtonDown (sButtonDown);
+			NativeInput_SetOnGamepadButtonUp (sButtonUp);
 		}
 
 		static void InitPlugin()

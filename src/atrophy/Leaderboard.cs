@@ -387,26 +387,26 @@ public class Leaderboard
 
     #region [script-readonly/prvt/funcs]
     /// <summary>
-    /// The delegates are passed straight to native code and not stored in a field, so the garbage
-    /// collector may reclaim them while native code still holds the pointers.
+    /// The delegates are kept in static fields, so the garbage collector cannot reclaim them while
+    /// native code still holds the pointers.
     /// </summary>
     static void ConfigureCallbacks()
     {
-        NativeSocial_SetOnLeaderboardDidPostScore(
-            new NativeDecl.UplinkCallback(Native_OnLeaderboardDidPostScore));
+        NativeSocial_SetOnLeaderboardDidPostScore(sDidPostScore);
 
-        NativeSocial_SetOnLeaderboardDidNotPostScore(
-            new NativeDecl.UplinkCallback(Native_OnLeaderboardDidNotPostScore));
+        NativeSocial_SetOnLeaderboardDidNotPostScore(sDidNotPostScore);
 
-        NativeSocial_SetOnLeaderboardFailedToPostScore(
-            new NativeDecl.UplinkCallback(Native_OnLeaderboardFailedToPostScore));
+        NativeSocial_SetOnLeaderboardFailedToPostScore(sFailedToPostScore);
 
-        NativeSocial_SetOnLeaderboardDidRetrieveScores(
-            new NativeDecl.DownlinkCallback(Native_OnLeaderboardDidRetrieveScores));
+        NativeSocial_SetOnLeaderboardDidRetrieveScores(sDidRetrieveScores);
         
-        NativeSocial_SetOnLeaderboardFailedToRetrieveScores(
-            new NativeDecl.DownlinkCallback(Native_OnLeaderboardFailedToRetrieveScores));
+        NativeSocial_SetOnLeaderboardFailedToRetrieveScores(sFailedToRetrieveScores);
     }
+
+    static readonly NativeDecl.UplinkCallback sDidPostScore = Native_OnLeaderboardDidPostScore,
+        sDidNotPostScore = Native_OnLeaderboardDidNotPostScore, sFailedToPostScore = Native_OnLeaderboardFailedToPostScore;
+    static readonly NativeDecl.DownlinkCallback sDidRetrieveScores = Native_OnLeaderboardDidRetrieveScores,
+        sFailedToRetrieveScores = Native_OnLeaderboardFailedToRetrieveScores;
 
     static void InitPlugin()
     {

@@ -403,23 +403,22 @@ public class SaveFile
 
     #region [script-readonly/prvt/funcs]
     /// <summary>
-    /// As in Leaderboard, the delegates are not kept in a field, so the garbage collector may
+    /// As in Leaderboard, the delegates are kept in static fields, so the garbage collector cannot
     /// reclaim them while native code still holds the pointers.
     /// </summary>
     static void ConfigureCallbacks()
     {
-        NativeSocial_SetOnSaveFileDidLoad(
-            new NativeDecl.Callback(Native_OnSaveFileDidLoad));
+        NativeSocial_SetOnSaveFileDidLoad(sDidLoad);
 
-        NativeSocial_SetOnSaveFileFailedToLoad(
-            new NativeDecl.ErrorCallback(Native_OnSaveFileFailedToLoad));
+        NativeSocial_SetOnSaveFileFailedToLoad(sFailedToLoad);
         
-        NativeSocial_SetOnSaveFileDidSave(
-            new NativeDecl.Callback(Native_OnSaveFileDidSave));
+        NativeSocial_SetOnSaveFileDidSave(sDidSave);
         
-        NativeSocial_SetOnSaveFileFailedToSave(
-            new NativeDecl.ErrorCallback(Native_OnSaveFileFailedToSave));
+        NativeSocial_SetOnSaveFileFailedToSave(sFailedToSave);
     }
+
+    static readonly NativeDecl.Callback sDidLoad = Native_OnSaveFileDidLoad, sDidSave = Native_OnSaveFileDidSave;
+    static readonly NativeDecl.ErrorCallback sFailedToLoad = Native_OnSaveFileFailedToLoad, sFailedToSave = Native_OnSaveFileFailedToSave;
 
     static void InitPlugin()
     {

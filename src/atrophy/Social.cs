@@ -63,7 +63,8 @@ namespace atrophy
             Leaderboard.PostNativeBegin();
             Achievement.PostNativeBegin();
 
-            // The component drives the per-frame native update; its OnDestroy also calls End once.
+            // The component drives the per-frame native update; its OnDestroy ends the session if
+            // nothing else has.
             sInstance = Kernel.GameObject.AddComponent<Social>();
         }
 
@@ -77,6 +78,7 @@ namespace atrophy
             if (--sRefCount == 0)
             {
                 Debug.Log("social: shutting down");
+                sInstance = null;
 
                 NativeSocial_End();
 
@@ -92,7 +94,8 @@ namespace atrophy
         /* automatic cleanup */
         void OnDestroy()
         {
-            End();
+            if (sInstance == this)
+                End();
         }
         #endregion
 

@@ -538,12 +538,16 @@ public class User {
 		}
 	}
 
+    // kept in fields so the garbage collector cannot reclaim them while native code holds them
+    static readonly NativeDecl.UserCallback sDidLogIn = Native_OnUserDidLogIn, sWillLogOut = Native_OnUserWillLogOut,
+        sDeviceDidSelect = Native_OnSaveDeviceDidSelect, sDeviceFailedToSelect = Native_OnSaveDeviceFailedToSelect;
+
     private static void ConfigureCallbacks() {
         // Each handler carries MonoPInvokeCallback so it can be handed to native code under AOT.
-        NativeSocial_SetOnUserDidLogIn( Native_OnUserDidLogIn );
-        NativeSocial_SetOnUserWillLogOut( Native_OnUserWillLogOut );
-        NativeSocial_SetOnSaveDeviceDidSelect( Native_OnSaveDeviceDidSelect );
-        NativeSocial_SetOnSaveDeviceFailedToSelect( Native_OnSaveDeviceFailedToSelect );
+        NativeSocial_SetOnUserDidLogIn( sDidLogIn );
+        NativeSocial_SetOnUserWillLogOut( sWillLogOut );
+        NativeSocial_SetOnSaveDeviceDidSelect( sDeviceDidSelect );
+        NativeSocial_SetOnSaveDeviceFailedToSelect( sDeviceFailedToSelect );
     }
 
     // This is just a dummy function to pull all the plugin code 
