@@ -39,7 +39,9 @@ static class Program
 			long wait = (frame + 1) * 1000 / 60 - clock.ElapsedMilliseconds;
 			if (wait > 0) Thread.Sleep((int)wait);
 		}
+		// As the Unity player does on quitting: OnApplicationQuit, then every object is torn down.
 		Application.Quit();
+		PlayerLoop.Reset();
 		return 0;
 	}
 }

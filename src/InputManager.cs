@@ -249,6 +249,7 @@ public class InputManager : MonoBehaviour
 
     void Awake()
     {
+        Debug.Log("InputManager awake!");
         mVibration = new Vibration[kNumMotors];
         for (int i = 0; i < kNumMotors; ++i)
             mVibration[i] = new Vibration(i);

@@ -35,7 +35,7 @@ public class ThreePartMusic : MonoBehaviour, MusicInterface
   float outroTime;
   float thisLoopTime;
   FadeTimer timer;
-  ThreePartMusicState stater;
+  ThreePartMusicState stater = ThreePartMusicState.kInit;
 
   MusicManager musicman;
 

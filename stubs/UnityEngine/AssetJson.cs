@@ -130,7 +130,7 @@ namespace UnityEngine
                 if (o == null) throw new ArgumentException("no asset \"" + an.GetString() + "\"");
                 return o is GameObject g ? Pick(g, t, Str(v, "component")) : o;
             }
-            if (v.TryGetProperty("clip", out JsonElement c)) return Clip(c);
+            if (v.TryGetProperty("clip", out JsonElement c) && t.IsAssignableFrom(typeof(AudioClip))) return Clip(c);
             object inst = t == typeof(Color) ? new Color(0f, 0f, 0f, 1f) : t == typeof(Quaternion) ? (object)Quaternion.identity : Serialization.Create(t);
             SetFields(inst, v, root);
             return inst;
