@@ -76,21 +76,6 @@ public static class Game
 	/// <summary>
 	/// Platform names of the achievements, one per AchievementIndex (see GameManager.InitSocialConfig).
 	/// </summary>
-	static readonly string[] kAchievementKeys = {
-		"uncover1Memory",
-		"uncover4Memories",
-		"uncover8Memories",
-		"uncover12Memories",
-		"perfectGrabMolecule",
-		"3chain",
-		"25chain",
-		"allGates",
-		"phase4_100k",
-		"perfectPhase3",
-		"allTrackMolecules",
-		"allMolecules",
-	};
-
 	/// <summary>
 	/// Control mode used while the player has not chosen one.
 	/// </summary>
@@ -162,17 +147,12 @@ public static class Game
 		Xbone.UnlockAchievement(ach);
 		if (primaryUser == null || atrophy.Achievement.list == null) return;
 
-		string key = kAchievementKeys[(int)ach];
-		foreach (atrophy.Achievement achievement in atrophy.Achievement.list) {
-			if (achievement != null && achievement.name == key) {
-				if (!primaryUser.HasUnlockedAchievement(achievement)) {
-					Debug.Log("Game: unlocking achievement " + key);
-					primaryUser.UnlockAchievement(achievement);
-				}
-				return;
-			}
+		// GameManager.InitSocialConfig registers the achievements in AchievementIndex order.
+		atrophy.Achievement achievement = atrophy.Achievement.list[(int)ach];
+		if (!primaryUser.HasUnlockedAchievement(achievement)) {
+			Debug.Log("Game: unlocking achievement " + achievement.name);
+			primaryUser.UnlockAchievement(achievement);
 		}
-		Debug.LogWarning("Game: no achievement " + key);
 	}
 
 	/// <summary>
