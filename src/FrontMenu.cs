@@ -396,7 +396,7 @@ public class FrontMenu : MonoBehaviour
 
 	private void DoTheStartMenuThing(Gamepad pad)
 	{
-		OpenMainMenu();
+		BindUser(User.list[0]);
 	}
 
 	public void DoTheThing()

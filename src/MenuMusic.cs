@@ -256,15 +256,16 @@ public class MenuMusic : MonoBehaviour, MusicInterface {
 		}
 	}
 	public void Unpause () {
-		if ( paused ) {
+		if ( paused && !done ) {
 			AudioSource src = source();
 			AudioSource previousSrc = previousSource();
-			// Only resumes sources reporting isPlaying, which is the same check used by Pause.
-			if (src != null && src.isPlaying) {
+			// Resumes what Pause stopped (not once killed): the current track, and the outgoing one while a
+			// fade runs.
+			if (src != null && !src.isPlaying) {
 				src.Play();
 				paused = false;
 			}
-			if ( previousSrc != null && previousSrc.isPlaying ) {
+			if ( previousSrc != null && fading ) {
 				previousSrc.Play();
 				paused = false;
 			}

@@ -127,8 +127,8 @@ public class PhaseManager : MonoBehaviour
 
 	public virtual void StopPhase() {
 		Debug.Log(GetType().Name + ".StopPhase");
-		// End handling runs only when this phase is not the active one.
-		if (!IsPhaseActive()) {
+		// End handling runs only when this phase is the active one.
+		if (IsPhaseActive()) {
 			DoThePhaseEndStuff();
 		}            
 	}

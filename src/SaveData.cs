@@ -727,8 +727,15 @@ public class SaveData : ISerializable
                 // create a file stream for reading
                 Stream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
                 // deserialize the data
-                SaveData data = (SaveData)formatter.Deserialize(stream);
-                stream.Close();
+                SaveData data;
+                try
+                {
+                    data = (SaveData)formatter.Deserialize(stream);
+                }
+                finally
+                {
+                    stream.Close();
+                }
 
                 if (data != null)
                 {

@@ -194,6 +194,10 @@ public class ThreePartMusic : MonoBehaviour, MusicInterface
               // As with the intro, the fade length equals the loop time left.
               timer.start(outroTrans + howClose);
               transitioning = true;
+              // The cued outro becomes srcs[0] and rises while the loop, now in srcs[1], falls.
+              AudioSource temp = srcs[0];
+              srcs[0] = srcs[1];
+              srcs[1] = temp;
               srcs[0].loop = false;
               srcs[0].volume = 0;
 

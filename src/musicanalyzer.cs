@@ -299,11 +299,9 @@ public class MusicAnalyzer : MonoBehaviour
 					val -= (bandHistories[i][j] / (j+1));
 				}
 				
-				// Slot 0 is overwritten just after this loop, so slot 1 is never refreshed from
-				// slot 0 here.
-				for (int j = bandHistories[i].Length-2; j > 0; --j)
+				for (int j = bandHistories[i].Length-1; j > 0; --j)
 				{
-					bandHistories[i][j] = bandHistories[i][j+1];
+					bandHistories[i][j] = bandHistories[i][j-1];
 				}
 				bandHistories[i][0] = raw;
 				nextBandValues[i] = val;
@@ -336,9 +334,9 @@ public class MusicAnalyzer : MonoBehaviour
 					val -= (spectraHistories[i][j] / (j+1));
 				}
 				
-				for (int j = spectraHistories[i].Length-2; j > 0; --j)
+				for (int j = spectraHistories[i].Length-1; j > 0; --j)
 				{
-					spectraHistories[i][j] = spectraHistories[i][j+1];
+					spectraHistories[i][j] = spectraHistories[i][j-1];
 				}
 				spectraHistories[i][0] = raw;
 				nextSpectraValues[i] = val;

@@ -80,10 +80,12 @@ public class PlatformTests : IDisposable
         file.description = "25% complete";
         file.data = new byte[] { 7, 0, 255, 42 };
         var saved = new List<SaveFile>();
-        SaveFile.OnSave = saved.Add;
+        Action<SaveFile> onSave = saved.Add;
+        SaveFile.OnSave += onSave;
         Assert.True(file.SaveAsync());
         Assert.True(file.isSaving);
         PlayerLoop.Frame();
+        SaveFile.OnSave -= onSave;
         Assert.Equal(new[] { file }, saved);
         Assert.True(file.existsOnDevice);
 
@@ -93,9 +95,11 @@ public class PlatformTests : IDisposable
         file = user.GetSaveFileWithName("profile");
         Assert.Null(file.data);
         SaveFile loaded = null;
-        SaveFile.OnLoad = f => loaded = f;
+        Action<SaveFile> onLoad = f => loaded = f;
+        SaveFile.OnLoad += onLoad;
         Assert.True(file.LoadAsync());
         PlayerLoop.Frame();
+        SaveFile.OnLoad -= onLoad;
         Assert.Same(file, loaded);
         Assert.Equal(new byte[] { 7, 0, 255, 42 }, file.data);
         Assert.Equal("Laserlife save data", file.title);
@@ -110,11 +114,13 @@ public class PlatformTests : IDisposable
         File.WriteAllBytes(Path.Combine(Folder, "damaged.sav"), new byte[] { 1, 2 });
         var user = Begin();
         var errors = new Dictionary<string, SaveFile.Error>();
-        SaveFile.OnLoadFailure = (f, e) => errors[f.name] = e;
+        Action<SaveFile, SaveFile.Error> onFailure = (f, e) => errors[f.name] = e;
+        SaveFile.OnLoadFailure += onFailure;
         Assert.Null(user.GetSaveFileWithName("missing"));
         Assert.True(user.CreateSaveFileWithName("missing").LoadAsync());
         Assert.True(user.GetSaveFileWithName("damaged").LoadAsync());
         PlayerLoop.Frame();
+        SaveFile.OnLoadFailure -= onFailure;
         Assert.Equal(SaveFile.Error.Unknown, errors["missing"]);
         Assert.Equal(SaveFile.Error.Corrupt, errors["damaged"]);
     }

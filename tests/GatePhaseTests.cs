@@ -1,0 +1,188 @@
+using System.Linq;
+using System.Runtime.InteropServices;
+using UnityEngine;
+using Xunit;
+
+// Phases 2 and 3 of a memory with a gamepad: the lasers fly through gates (AssemblyPhase) and dodge walls
+// (ChargePhase), steered by the sticks, along a straight camera path of 10 units a second.
+public class GatePhaseTests : GameTest
+{
+    [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
+    [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
+    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadJoystick(int index, int stick, float x, float y);
+
+    readonly int mPad = NativeStub_ConnectGamepad((int)atrophy.Gamepad.Type.Xbox);
+
+    public GatePhaseTests()
+    {
+        Boot();
+        // as the front menu leaves it after sign-in, and the collect phase after its molecules
+        Game.primaryUser = atrophy.User.list[0];
+        SaveData.CreateAndMakeCurrent(SaveData.GetDefaultName());
+        GameManager.Instance.score.progress = 1f;
+    }
+
+    public override void Dispose()
+    {
+        NativeStub_DisconnectGamepad(mPad);
+        Game.primaryUser = null;
+        base.Dispose();
+        SaveData.InvalidateCurrentSave();
+    }
+
+    static GameObject Inactive(string name) { var go = new GameObject(name); go.SetActive(false); return go; }
+
+    // The scene's camera on its path; the laser rides under it. Beats: x, y = track position, z = frame.
+    static T Memory<T>(float seconds, Vector3[] beats, System.Type beatType) where T : PlayerLaser
+    {
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+        cam.AddComponent<Camera>();
+        var pathGo = Inactive("CameraPath");
+        pathGo.AddComponent<CameraPath>().points = new[] { Vector3.zero, new Vector3(0f, 0f, 10f * seconds) };
+        var anim = pathGo.AddComponent<CameraPathAnimator>();
+        anim.useDuration = true; anim.rawPathDuration = seconds; anim.animationObject = cam.transform;
+
+        var prefab = new GameObject("Gate");
+        prefab.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 1f);
+        var beat = (Beat)prefab.AddComponent(beatType);
+        var templateGo = Inactive("LaserTemplate");
+        var template = templateGo.AddComponent<LaserSwarm>();
+        template.parentLaserMaterial = template.childLaserMaterial = new Material((Shader)null);
+        templateGo.SetActive(true);
+
+        var go = Inactive(typeof(T).Name);
+        go.transform.parent = cam.transform;
+        go.AddComponent<SphereCollider>().radius = 0.1f;
+        var layout = go.AddComponent<BeatLayout>();
+        foreach (var b in beats) layout.beatList.Add(new BeatSpawnInfo { prefab = beat, frame = (int)b.z, position = b });
+        var laser = go.AddComponent<T>();
+        laser.positionPath = pathGo;
+        laser.controllerLaserTemplate = template;
+        go.SetActive(true);
+        pathGo.SetActive(true);
+        prefab.SetActive(false); // a prefab is no scene object
+        return laser;
+    }
+
+    static void Event(PlayerLaser laser, float percent, GameObject target, string method)
+    {
+        laser.positionPath.GetComponent<CameraPath>().eventList.points.Add(new CameraPathEvent { percent = percent, target = target, methodName = method });
+    }
+
+    // The charge scene, as a level holds it after a memory's gates: walls, started and stopped by its path.
+    static ChargePhase ChargeScene(float seconds, params Vector3[] walls)
+    {
+        new GameObject("MakeGameManager").AddComponent<MakeGameManager>();
+        var laser = Memory<ChargeLaser>(seconds, walls, typeof(Wall));
+        var go = Inactive("ChargePhase");
+        var phase = go.AddComponent<ChargePhase>();
+        var anim = laser.GetPathAnimator();
+        phase.memories.Add(new ChargePhase.MemoryConfig { cameraPath = anim, laserPath = anim, laser = (ChargeLaser)laser });
+        Event(laser, 0.1f, go, "StartPhase");
+        Event(laser, 0.9f, go, "StopPhase");
+        go.SetActive(true);
+        return phase;
+    }
+
+    static AssemblyPhase AssemblyScene(float seconds, params Vector3[] gates)
+    {
+        var laser = Memory<AssemblyLaser>(seconds, gates, typeof(Barrier));
+        var go = Inactive("AssemblyPhase");
+        var phase = go.AddComponent<AssemblyPhase>();
+        phase.laser = (AssemblyLaser)laser;
+        go.SetActive(true);
+        return phase;
+    }
+
+    [Fact]
+    public void TheLeftStickFliesALaserThroughAGateAndTheMemoryHandsOnToTheWalls()
+    {
+        PlayerLoop.RegisterScene("charge", () => ChargeScene(3f));
+        var phase = AssemblyScene(4.5f, new Vector3(-0.5f, 0.8f, 80), new Vector3(0.5f, 0.8f, 110));
+        var exit = phase.laser.positionPath.AddComponent<SetSceneAtEndOfCameraPath>();
+        exit.sceneName = "charge"; exit.fadeDelay = 1f;
+        NativeStub_SetGamepadJoystick(mPad, 0, 0f, 1f); // left laser up; the right one rests at the centre
+        PlayerLoop.Frame();
+        Assert.Same(phase, GameManager.Instance.phaseManager);
+
+        PlayerLoop.RunSeconds(2.5f);
+        var gates = phase.laser.beats.Cast<Gate>().ToArray();
+        Assert.True(gates[0].targeted && gates[0].idle); // the left laser is lined up with the gate ahead
+        PlayerLoop.RunSeconds(1.5f);
+        Assert.True(gates[0].hit && gates[1].missed);
+        var score = GameManager.Instance.score;
+        Assert.Equal(1, score.numGatesHit);
+        Assert.Equal(0.9f, score.progress, 4);
+        Assert.Equal(1, SaveData.Current.GetActiveMemory().numAttempts);
+
+        PlayerLoop.RunSeconds(0.6f); // the path ends: the next scene comes in, the gates' phase ends
+        Assert.Equal("charge", Application.loadedLevelName);
+        Assert.Contains("Phase 2: hit 1 / 2 gates", mLog);
+        Assert.DoesNotContain("Game: unlocking achievement allGates", mLog);
+        int stop = mLog.IndexOf("AssemblyPhase.StopPhase");
+        Assert.True(stop >= 0 && mLog.IndexOf("GameManager: entering null phase, memory 1-1", stop) > stop);
+        PlayerLoop.RunSeconds(0.5f);
+        Assert.IsType<ChargePhase>(GameManager.Instance.phaseManager);
+        Assert.Empty(mErrors);
+    }
+
+    [Fact]
+    public void TheRightLaserHitsAWallTheLeftStickDodgesAndThePhaseEnds()
+    {
+        var phase = ChargeScene(4.5f, new Vector3(-0.5f, 0f, 80), new Vector3(0.5f, 0f, 110));
+        NativeStub_SetGamepadJoystick(mPad, 0, 0f, -1f); // left laser down, under the first wall
+        PlayerLoop.RunSeconds(0.5f);
+        Assert.Same(phase, GameManager.Instance.phaseManager); // started by its path
+
+        PlayerLoop.RunSeconds(3.8f);
+        var walls = phase.laser.beats.Cast<Gate>().ToArray();
+        Assert.True(walls[0].missed && walls[1].hit);
+        Assert.Equal(0.9f, GameManager.Instance.score.progress, 4);
+        Assert.Null(GameManager.Instance.phaseManager); // stopped by its path: the end handling ran
+        Assert.Contains("save successful", mLog.Skip(mLog.IndexOf("ChargePhase.StopPhase")));
+        Assert.DoesNotContain("Game: unlocking achievement perfectPhase3", mLog);
+        Assert.Empty(mErrors);
+    }
+
+    [Fact]
+    public void DodgingEveryWallIsAPerfectPhase3()
+    {
+        ChargeScene(4.5f, new Vector3(-0.5f, 0.8f, 80), new Vector3(0.5f, -0.8f, 110));
+        PlayerLoop.RunSeconds(4.3f);
+        Assert.Contains("Game: unlocking achievement perfectPhase3", mLog);
+        Assert.Empty(mErrors);
+    }
+
+    [Fact]
+    public void AMissedGateEndsTheRunOnlyOnceProgressFallsBelowZero()
+    {
+        GameManager.Instance.score.progress = 0.1f;
+        var phase = AssemblyScene(4.5f, new Vector3(0f, 0.8f, 80), new Vector3(0f, 0.8f, 110));
+        PlayerLoop.RunSeconds(3.2f);
+        Assert.True(((Gate)phase.laser.beats[0]).missed);
+        Assert.Equal(0f, GameManager.Instance.score.progress);
+        Assert.False(GameManager.Instance.gameOver);
+        PlayerLoop.RunSeconds(1f);
+        Assert.True(GameManager.Instance.gameOver);
+        Assert.Contains("Game over!", mLog);
+        Assert.Empty(mErrors);
+    }
+
+    // Box.IntersectWithRay in the gate's own space, the box grown by the laser's radius.
+    [Fact]
+    public void AGateCountsTheLaserStepThatCrossesItsGrownBox()
+    {
+        var go = new GameObject("Gate");
+        go.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 1f);
+        var gate = go.AddComponent<Barrier>();
+        go.transform.position = new Vector3(0f, 0f, 10f);
+        go.transform.rotation = Quaternion.Euler(0f, 90f, 0f); // 1 wide along x now, 0.6 deep
+        Vector3 from = new Vector3(0.45f, 0f, 5f), to = new Vector3(0.45f, 0f, 15f);
+        Assert.True(gate.Raycast(from, to, 0.1f));
+        Assert.False(gate.Raycast(from, new Vector3(0.45f, 0f, 9.5f), 0.1f)); // stops short
+        Assert.False(gate.Raycast(from + Vector3.right * 0.2f, to + Vector3.right * 0.2f, 0.1f)); // passes beside
+        Assert.True(gate.Raycast(from + Vector3.right * 0.2f, to + Vector3.right * 0.2f, 0.2f)); // a thicker laser grazes it
+        Assert.True(gate.HitTest(new Vector3(0.55f, 0f, 10.2f), 0.1f));
+        Assert.False(gate.HitTest(new Vector3(0f, 0f, 10.45f), 0.1f));
+    }
+}

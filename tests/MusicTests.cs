@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Music, beat analysis and SFX after the bootstrap.
+public class MusicTests : GameTest
+{
+    static MusicManager Music { get { return MusicManager.Instance; } }
+
+    static T Play<T>(Action cue) where T : class
+    {
+        cue();
+        Music.SetCurrentMusic();
+        return Music.currentTrack as T;
+    }
+
+    static AudioSource SourceOf(AudioClip clip)
+    {
+        return UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(s => s.clip == clip);
+    }
+
+    [Fact]
+    public void MenuMusicFadesInCrossFadesAndGivesWayToTheLevelTrackWithItsSFX()
+    {
+        Boot();
+        MenuMusic menu = Play<MenuMusic>(() => Music.CueMenuMusic(2));
+        Assert.Equal(MenuMusicState.kLevel2, menu.currState);
+        Assert.Equal(120, Metronome.Instance.beatsPerMinute);
+        AudioSource two = menu.source();
+        PlayerLoop.Frame();
+        Assert.True(two.isPlaying && two.volume < 0.2f);
+        PlayerLoop.RunSeconds(1.5f);                       // 120/120 s fade-in
+        float full = 0.8f * Music.musicVolume;
+        Assert.Equal(full, two.volume, 3);
+
+        menu.SetMenuMusicState(MenuMusicState.kLevel3);    // cross-fade over 120/128 s
+        AudioSource three = menu.source();
+        PlayerLoop.RunSeconds(0.5f);
+        Assert.True(three.volume > 0.2f && three.volume < full && two.volume > 0.2f && two.volume < full);
+        PlayerLoop.RunSeconds(1f);
+        Assert.Equal(full, three.volume, 3);
+        Assert.False(two.isPlaying);
+
+        // the main track: the menu fades out and is unloaded; the level's SFX bundle replaces the default
+        MusicObject level = Play<MusicObject>(() => Music.CueMainTrackMusic(1));
+        Assert.Equal(110, Metronome.Instance.beatsPerMinute);
+        PlayerLoop.RunSeconds(2f);
+        Assert.True(menu == null && Music.former == null);
+        Assert.True(SourceOf(level.getActiveBasicClip(0)).isPlaying);
+        Assert.Contains(mLog, l => l.StartsWith("SfxManager: loading ") && l.EndsWith("sfxlevel1.bundle"));
+
+        ModalRoundRobin sfx = SFXManager.Instance.GetModalSFX(SFX.kPhaseTransition);
+        Assert.Equal("phaseTransition1", sfx.robins[0].clips[0].name);
+        SFXManager.Instance.sfxVolume = 0.5f;
+        sfx.PlayModal(3, false);                           // a single robin plays for any mode
+        PlayerLoop.Frame();
+        Assert.True(sfx.isPlaying && sfx.src.clip.name == "phaseTransition1");
+        Assert.Equal(0.8f * SFXManager.Instance.sfxVolume, sfx.src.volume, 3);
+        GUISFXManager.Instance.PlayClick();
+        Assert.Equal(0.7f * SFXManager.Instance.sfxVolume, GUISFXManager.Instance.src.volume, 3);
+        Assert.Empty(mErrors);
+    }
+
+    [Fact]
+    public void MetronomeBeatsFollowTheTrackTempo()
+    {
+        Boot();
+        MusicObject level = Play<MusicObject>(() => Music.CueMainTrackMusic(1));
+        AudioSource src = SourceOf(level.getActiveBasicClip(0));
+        var beats = new List<double>();
+        var measures = new List<double>();
+        var heard = new List<double>();
+        Metronome.Callback onBeat = () => { beats.Add(Metronome.Instance.elapsedTime); heard.Add(src.time); };
+        Metronome.Callback onMeasure = () => measures.Add(Metronome.Instance.elapsedTime);
+        Metronome.OnBeat += onBeat;
+        Metronome.OnMeasure += onMeasure;
+        try { PlayerLoop.RunSeconds(4.5f); }
+        finally { Metronome.OnBeat -= onBeat; Metronome.OnMeasure -= onMeasure; }
+
+        Assert.Equal(8, beats.Count);                      // 60/110 s a beat
+        for (int k = 0; k < beats.Count; k++)
+        {
+            Assert.InRange(beats[k] - (k + 1) * 60.0 / 110, -0.009, 0.009);
+            Assert.Equal(beats[k], heard[k], 2);           // in step with the music
+        }
+        Assert.Equal(2, measures.Count);
+        Assert.Equal(beats[3], measures[0]);
+        Assert.Equal(beats[7], measures[1]);
+        Assert.Empty(mErrors);
+    }
+
+    [Fact]
+    public void MemoryMusicPlaysIntroLoopOutroAfterTheLevelTrackFades()
+    {
+        Boot();
+        Play<MusicObject>(() => Music.CueMainTrackMusic(1));
+        PlayerLoop.RunSeconds(1f);
+        ThreePartMusic memory = Play<ThreePartMusic>(() => Music.CueMemoryMusic(1, 1));
+        Assert.Equal(ThreePartMusicState.kIntro, memory.state);
+        PlayerLoop.RunSeconds(2f);
+        Assert.Null(Music.former);                         // the main track faded out and was unloaded
+        Assert.True(SourceOf(memory.intro).isPlaying);
+        Assert.Equal("memoryEcho1", SFXManager.Instance.GetModalSFX(SFX.kMemoryEcho).robins[0].clips[0].name);
+
+        PlayerLoop.RunSeconds(7f);                         // intro 8.73 s, cross-fade 0.5 s
+        Assert.Equal(ThreePartMusicState.kLoop, memory.state);
+        Assert.Equal(memory.volume, SourceOf(memory.loop).volume, 3);
+        memory.BreakLoop();
+        PlayerLoop.RunSeconds(17.3f);                      // loop 17.45 s, cross-fade 0.5 s
+        Assert.Equal(ThreePartMusicState.kOutro, memory.state);
+        var playing = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.volume > 0.01f);
+        Assert.Equal(memory.outro, Assert.Single(playing).clip);
+        Assert.Equal(memory.volume, playing.First().volume, 2);
+        PlayerLoop.RunSeconds(4.5f);
+        Assert.True(memory.isDone());
+    }
+
+    [Fact]
+    public void PausedMenuMusicResumes()
+    {
+        Boot();
+        MenuMusic menu = Play<MenuMusic>(() => Music.CueMenuMusic(1));
+        PlayerLoop.RunSeconds(2f);
+        AudioSource src = menu.source();
+        Music.gameObject.BroadcastMessage("OnPause");      // as GameManager.Pause sends it to every object
+        PlayerLoop.RunSeconds(1f);
+        float at = src.time;
+        Assert.False(src.isPlaying);
+        Music.gameObject.BroadcastMessage("OnUnpause");
+        PlayerLoop.RunSeconds(1f);
+        Assert.True(src.isPlaying);
+        Assert.Equal(at + 1f, src.time, 1);
+        Assert.Empty(mErrors);
+    }
+
+    static SimpleBeatAnim Visual(MusicBand band)
+    {
+        var go = new GameObject(band.ToString());
+        var material = new Material(Shader.Find("FX/Emissive"));
+        material.SetFloat("_EmissionGain", 0f);
+        go.AddComponent<MeshRenderer>().material = material;
+        SimpleBeatAnim anim = go.AddComponent<SimpleBeatAnim>();
+        anim.trigger = band;
+        return anim;
+    }
+
+    static float Gain(SimpleBeatAnim a) { return a.GetComponent<Renderer>().material.GetFloat("_EmissionGain"); }
+
+    // A 440 Hz note (A5: octave band 5) in the intro's first second, a rest, and the note again from 4 s.
+    [Fact]
+    public void AnalyzerLightsTheNotesBandOnEachOnset()
+    {
+        Boot();
+        ThreePartMusic memory = Play<ThreePartMusic>(() => Music.CueMemoryMusic(1, 1));
+        AudioClip clip = memory.intro;
+        var data = new float[clip.samples * 2];
+        for (int i = 0; i < clip.samples; i++)
+        {
+            float t = (float)i / clip.frequency;
+            data[2 * i] = data[2 * i + 1] = t < 1f || t >= 4f ? 0.5f * Mathf.Sin(2 * Mathf.PI * 440f * t) : 0f;
+        }
+        clip.SetData(data, 0);
+        SimpleBeatAnim octave = Visual(MusicBand.kOctave5), note = Visual(MusicBand.kA5);
+
+        float restPeak = 0, onsetPeak = 0, notePeak = 0;
+        while (Metronome.Instance.elapsedTime < 5)
+        {
+            PlayerLoop.Frame();
+            double t = Metronome.Instance.elapsedTime;
+            if (t > 1.6 && t < 3.9) restPeak = Math.Max(restPeak, Gain(octave));
+            if (t >= 3.9) { onsetPeak = Math.Max(onsetPeak, Gain(octave)); notePeak = Math.Max(notePeak, Gain(note)); }
+        }
+        Assert.True(restPeak < 0.05f, "rest " + restPeak);
+        Assert.True(onsetPeak > 0.9f, "onset " + onsetPeak);
+        Assert.True(notePeak > 0.9f, "note " + notePeak);
+        Assert.Empty(mErrors);
+    }
+
+    // A random round robin never repeats a clip twice running; a sequential one cycles in order.
+    [Fact]
+    public void RoundRobinsVaryTheirClips()
+    {
+        Boot();
+        var src = new GameObject("sfx").AddComponent<AudioSource>();
+        AudioClip[] clips = Enumerable.Range(0, 3).Select(i => AudioClip.Create("hit" + i, 100, 1, 44100, false)).ToArray();
+        var modal = new ModalRoundRobin { src = src, robins = new[] { new RoundRobinSFX { clips = clips }, new RoundRobinSFX { clips = clips, sequential = true } } };
+        modal.Awake();
+        modal.Start();
+        var heard = new List<string>();
+        for (int i = 0; i < 30; i++) { modal.PlayModal(0, false); heard.Add(src.clip.name); }
+        Assert.Equal(3, heard.Distinct().Count());
+        for (int i = 1; i < heard.Count; i++) Assert.NotEqual(heard[i - 1], heard[i]);
+        heard.Clear();
+        for (int i = 0; i < 4; i++) { modal.PlayModal(1, false); heard.Add(src.clip.name); }
+        Assert.Equal(new[] { "hit0", "hit1", "hit2", "hit0" }, heard);
+    }
+
+    // FX events fired on the second beat; the animation plays at the music's rate.
+    [Fact]
+    public void FXEventsFireOnTheBeat()
+    {
+        Boot();
+        Play<MusicObject>(() => Music.CueMainTrackMusic(1));
+        var go = new GameObject("fx");
+        var child = new GameObject("glow");
+        child.transform.parent = go.transform;
+        Renderer renderer = child.AddComponent<MeshRenderer>();
+        Light light = child.AddComponent<Light>();
+        Animation animation = go.AddComponent<Animation>();
+        animation.AddClip(new AnimationClip(), "pulse");
+        FXEvent hide = FXEvent.CreateVizEvent(), dark = FXEvent.CreateLightEvent(), pulse = FXEvent.CreateAnimEvent();
+        hide.viz.visibilityEvent = VisibilityEventType.kDisable;
+        dark.light.lightEvent = LightEventType.kOff;
+        pulse.anim.animName = "pulse";
+        pulse.anim.useMusicFPS = true;
+        var events = new[] { hide, dark, pulse };
+        foreach (FXEvent e in events) e.OnStart(go);
+        int beats = 0;
+        Metronome.Callback onBeat = () => { if (++beats == 2) foreach (FXEvent e in events) e.Fire(); };
+        Metronome.OnBeat += onBeat;
+        try
+        {
+            PlayerLoop.RunSeconds(0.8f);
+            Assert.True(renderer.enabled && light.enabled && !animation.isPlaying);
+            PlayerLoop.RunSeconds(0.5f);
+        }
+        finally { Metronome.OnBeat -= onBeat; }
+        Assert.False(renderer.enabled || light.enabled);
+        Assert.True(animation.IsPlaying("pulse"));
+        Assert.Equal(110f / 60f, animation["pulse"].speed, 3);
+        foreach (FXEvent e in events) { e.Update(); Assert.True(e.done); }
+        Assert.Empty(mErrors);
+    }
+}
