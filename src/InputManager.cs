@@ -296,6 +296,9 @@ public class InputManager : MonoBehaviour
 
         mIdleTime += dt;
         if (Input.anyKey) mIdleTime = 0f;
+        // the gate phases are steered with the sticks alone
+        for (int i = 0; mGamepad != null && i < mGamepad.numJoysticks; ++i)
+            if (mGamepad.GetJoystickAt(i).sqrMagnitude > 0.25f) mIdleTime = 0f;
 
         UpdateRealSense();
     }

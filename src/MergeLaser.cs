@@ -132,8 +132,8 @@ public class MergeLaser : GameBehavior {
 				}
 				
 				if (merged) {
-					// While merged, only timers[0] is reset, so laser 1's timer keeps its value.
-					timers[0] = 0.0f;
+					// While merged, neither laser's timer runs.
+					timers[i] = 0.0f;
 				}
 				else {
 					timers[i] += Time.deltaTime;

@@ -33,10 +33,6 @@ public class MusicTestGrass : MonoBehaviour {
 		analyzer = MusicAnalyzer.Instance;
 		// The random start direction keeps neighbouring blades from swaying in step.
 		goingLeft = UnityEngine.Random.Range(0,2) == 1;
-		// The field is converted in place, so Start must run only once. AngleAxis below takes
-		// degrees, so this radian value gives a much smaller tilt than the inspector number
-		// suggests.
-		maxRotation *= Mathf.Deg2Rad;
 		xform = transform;
 		basePos = xform.localPosition;
 		baseScale = xform.localScale;

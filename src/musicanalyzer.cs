@@ -456,7 +456,8 @@ public class MusicAnalyzer : MonoBehaviour
 	/// </summary>
 	public float BeatValue(MusicBand trigger)
 	{
-		if (chrom == null)
+		// kInvalid names no band (MusicHoneyComb reads it before its own kInvalid check).
+		if (chrom == null || trigger == MusicBand.kInvalid)
 			return 0;
 
 		float value = 0;
