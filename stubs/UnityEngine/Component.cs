@@ -136,7 +136,12 @@ namespace UnityEngine
             return true;
         }
 
-        // SendMessage: the method takes the value when it has a parameter.
-        internal static bool SendWith(Component c, string name, object value) { return Call(c, name, value, true, out _); }
+        // SendMessage: the method takes the value when it has a parameter; one returning IEnumerator runs as a coroutine.
+        internal static bool SendWith(Component c, string name, object value)
+        {
+            bool sent = Call(c, name, value, true, out object r);
+            if (r is IEnumerator e && c is MonoBehaviour mb) mb.StartCoroutine(e);
+            return sent;
+        }
     }
 }
