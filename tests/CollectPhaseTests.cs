@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using atrophy;
 using ParticlePlayground;
 using UnityEngine;
@@ -10,10 +9,6 @@ using Xunit;
 // stick on their region (or a hand there, with the depth camera) take them; success or failure ends it.
 public class CollectPhaseTests : GameTest
 {
-    [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
-    [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadButton(int index, int button, int value);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadJoystick(int index, int stick, float x, float y);
 
     static readonly Vector2 kTopLeft = new Vector2(-0.5f, 0.5f), kTopRight = new Vector2(0.5f, 0.5f);
     const int kFirst = 72, kSecond = 88;   // path frames (16 a beat): the first ones a countdown can bring in

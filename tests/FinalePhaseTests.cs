@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
@@ -7,9 +6,6 @@ using Xunit;
 // merge finale (both sticks bring the two lasers together), each started and stopped by its camera path's events.
 public class FinalePhaseTests : GameTest
 {
-    [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
-    [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadJoystick(int index, int stick, float x, float y);
 
     readonly int mPad = NativeStub_ConnectGamepad((int)atrophy.Gamepad.Type.Xbox);
     readonly bool mIntro = GameOptions.introMovie; // a completed memory turns it off

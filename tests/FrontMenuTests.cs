@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 using atrophy;
@@ -8,9 +7,6 @@ using Pad = atrophy.XboxGamepad.ButtonIndex;
 // The front menu in controller mode: the front scene as it holds its objects, driven by a virtual Xbox pad.
 public class FrontMenuTests : GameTest
 {
-    [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
-    [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadButton(int index, int button, int value);
 
     readonly Game.ControlMode mMode = GameOptions.preferredControlMode;
     readonly bool mIntro = GameOptions.introMovie;

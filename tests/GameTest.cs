@@ -8,6 +8,12 @@ using UnityEngine;
 public abstract class GameTest : IDisposable
 {
     [DllImport("atrophy_steam")] protected static extern void NativeStub_SetBaseFolder(string path);
+    [DllImport("atrophy_steam")] protected static extern void NativeStub_PostKernelEvent(int e);
+    [DllImport("atrophy_steam")] protected static extern int NativeStub_ConnectGamepad(int type);
+    [DllImport("atrophy_steam")] protected static extern void NativeStub_DisconnectGamepad(int index);
+    [DllImport("atrophy_steam")] protected static extern void NativeStub_SetGamepadButton(int index, int button, int value);
+    [DllImport("atrophy_steam")] protected static extern void NativeStub_SetGamepadJoystick(int index, int stick, float x, float y);
+    [DllImport("atrophy_steam")] protected static extern float NativeStub_GetGamepadMotor(int index, int motor);
 
     protected readonly string mBase = Directory.CreateTempSubdirectory("game").FullName;
     protected readonly List<string> mLog = new List<string>();

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 using atrophy;
@@ -9,11 +8,6 @@ using A = GameInput.Action;
 // carry, the beat rumble of a phase under the vibration option, and idling into the debug soak test.
 public class GamepadTests : GameTest
 {
-    [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
-    [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadButton(int index, int button, int value);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadJoystick(int index, int stick, float x, float y);
-    [DllImport("atrophy_steam")] static extern float NativeStub_GetGamepadMotor(int index, int motor);
 
     readonly Game.ControlMode mMode = GameOptions.preferredControlMode;
     PhaseManager mPhase;

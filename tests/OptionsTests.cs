@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 using atrophy;
@@ -9,10 +8,6 @@ using atrophy;
 // The options menus as the front menu holds them: Controller/CameraOptionsMenu over a SoundMenu and a GraphicsMenu.
 public class OptionsTests : GameTest
 {
-    [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
-    [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
-    [DllImport("atrophy_steam")] static extern float NativeStub_GetGamepadMotor(int index, int motor);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadButton(int index, int button, int value);
 
     // GameOptions, MasterVolume, the current save are process-wide: put back after each test.
     static readonly FieldInfo[] kStatics = Array.FindAll(typeof(GameOptions).GetFields(BindingFlags.NonPublic | BindingFlags.Static),

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
@@ -7,10 +6,6 @@ using Xunit;
 // the overlay dialogs on top of the input layers, leaving through the fade, and game over.
 public class PauseTests : GameTest
 {
-    [DllImport("atrophy_steam")] static extern void NativeStub_PostKernelEvent(int e);
-    [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
-    [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadButton(int index, int button, int value);
 
     GameObject mHud;
     PhaseManager mPhase;

@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using Xunit;
@@ -7,9 +6,6 @@ using Xunit;
 // a scene holds: PlayMaker actions, beat-timed simple animations, the soak tester, the merge prototype.
 public class SceneFlowTests : GameTest
 {
-    [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
-    [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
-    [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadJoystick(int index, int stick, float x, float y);
 
     int mPad = -1;
 
