@@ -34,6 +34,19 @@ public class GameplayUI : MonoBehaviour
     {
         HudManager.proxy = this;
 
+        // HudManager pushes only changes, so a HUD that comes in with a scene shows what it already holds.
+        HudManager hud = HudManager.Instance;
+        if (hud)
+        {
+            SetScore(hud.score);
+            SetChain(hud.chainCounter);
+            SetStars(hud.numStars);
+            SetPercent(hud.percent);
+            SetNumMoleclues(hud.numMolecules);
+            SetTotalMolecules(hud.totalMolecules);
+            SetProgress(hud.totalProgress);
+        }
+
         // The end screens, start labels and tutorials start hidden and are shown by HudManager.
         SetActive(startLabelsGroup, false);
         SetActive(levelEndGroup, false);

@@ -88,6 +88,21 @@ public class HudTests : GameTest
         Assert.Empty(mErrors);
     }
 
+    // A scene change brings a new HUD: it shows what HudManager already holds, before any value changes.
+    [Fact]
+    public void ANewScenesHudShowsTheHeldScoreChainAndNoStarsAtZeroPercent()
+    {
+        Score score = Play(Game.ControlMode.Controller);
+        score.IncreaseScore(121);
+        for (int i = 0; i < 7; ++i) score.IncreaseChain();
+        Object.Destroy(mPadHud.gameObject);
+        PlayerLoop.Frame();
+        GameplayUI hud = Hud<ControllerGameplayUI>();
+        PlayerLoop.Frame();
+        Assert.Equal(new[] { "121", "x2", "0%" }, new[] { hud.scoreLabel.text, hud.chainLabel.text, hud.percentLabel.text });
+        Assert.Equal(new[] { "-", "-", "-" }, Stars(hud));
+    }
+
     [Fact]
     public void EachMeterStepRaisesAtMostOneTierAndSetsTheLevelTracksRow()
     {
