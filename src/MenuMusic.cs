@@ -170,13 +170,13 @@ public class MenuMusic : MonoBehaviour, MusicInterface {
 			AudioSource src = source ();
 			AudioSource previousSrc = previousSource ();
 			if (src) {
-				// Divides by the old max; before StartMusic sets it, that max is zero.
-				float currentPercentVolume = src.volume / this.maxVolume;
+				// With no old max (before StartMusic sets it, or after a mute) the track takes the new max.
+				float currentPercentVolume = this.maxVolume > 0f ? src.volume / this.maxVolume : 1f;
 				src.volume = currentPercentVolume * maxVolume;
 			}
 			
 			if ( previousSrc ) {
-				float currentPercentVol = previousSrc.volume / this.maxVolume;
+				float currentPercentVol = this.maxVolume > 0f ? previousSrc.volume / this.maxVolume : 1f;
 				previousSrc.volume = currentPercentVol * maxVolume;
 			}
 			

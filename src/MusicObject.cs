@@ -430,7 +430,7 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 	/// </summary>
 	private void HandleVolumeUpdate(AudioSource src, float oldMax, float newMax) {
 		if (oldMax != newMax) {
-			float curDist = (src.volume / oldMax);
+			float curDist = oldMax > 0f ? (src.volume / oldMax) : 1f;
 			src.volume = curDist * newMax;
 		}
 	}

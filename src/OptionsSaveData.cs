@@ -31,11 +31,13 @@ public class OptionsSaveData : ISerializable
 
     /// <summary>
     /// Loading writes directly into the static GameOptions, so deserializing this object changes
-    /// the live settings as a side effect. The version is not checked, so all five keys must be
-    /// present.
+    /// the live settings as a side effect, unless options come from player prefs, as in the
+    /// default constructor. The version is not checked, so all five keys must be present.
     /// </summary>
     private OptionsSaveData(SerializationInfo info, StreamingContext context)
     {
+        if (GameOptions.usePlayerPrefs)
+            return;
         GameOptions.masterVolume    = info.GetSingle(kMasterVolumeKey);
         GameOptions.musicVolume     = info.GetSingle(kMusicVolumeKey);
         GameOptions.sfxVolume       = info.GetSingle(kSfxVolumeKey);

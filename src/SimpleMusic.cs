@@ -64,7 +64,7 @@ public class SimpleMusic : MonoBehaviour, MusicInterface
     if (maxVolume != volume)
     {
       float oldVolume = src.volume;
-      float prevFade = oldVolume / maxVolume;
+      float prevFade = maxVolume > 0f ? oldVolume / maxVolume : 1f;
       src.volume = prevFade * volume;
       maxVolume = volume;
     }

@@ -135,6 +135,32 @@ public class MusicTests : GameTest
         Assert.Empty(mErrors);
     }
 
+    // The sound menu's music slider to 0 and back up: the menu and credits tracks come back at the new volume.
+    [Fact]
+    public void MusicMutedThenRaisedComesBackAtTheNewVolume()
+    {
+        Boot();
+        MenuMusic menu = Play<MenuMusic>(() => Music.CueMenuMusic(1));
+        PlayerLoop.RunSeconds(2f);
+        float full = menu.source().volume;
+        Music.musicVolume = 0f;                            // what GameOptions.musicVolume hands the manager
+        PlayerLoop.Frame();
+        Assert.Equal(0f, menu.source().volume);
+        Music.musicVolume = 0.5f;
+        PlayerLoop.Frame();
+        Assert.Equal(full / 2, menu.source().volume, 3);
+
+        SimpleMusic credits = Play<SimpleMusic>(() => Music.CueMusic(MusicChoice.kCredits));
+        PlayerLoop.Frames(5);
+        AudioSource src = SourceOf(credits.clip);
+        float half = src.volume;
+        Music.musicVolume = 0f;
+        PlayerLoop.Frame();
+        Music.musicVolume = 1f;
+        PlayerLoop.Frame();
+        Assert.Equal(half * 2, src.volume, 3);
+    }
+
     static SimpleBeatAnim Visual(MusicBand band)
     {
         var go = new GameObject(band.ToString());

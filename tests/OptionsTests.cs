@@ -140,6 +140,25 @@ public class OptionsTests : GameTest
         Assert.Empty(mErrors);
     }
 
+    // Options saved after the progress was: a fresh start and the profile load of the sign-in keep them.
+    [Fact]
+    public void OptionsSavedAfterTheProgressSurviveARestartAndTheProfileLoad()
+    {
+        Boot();
+        SaveData.CreateAndMakeCurrent(SaveData.GetDefaultName()).Save(true);
+        var menu = OpenMenu<ControllerOptionsMenu>();
+        mSound.musicVolumeSlider.value = 0.25f;
+        Pick(menu.difficultyToggles, (int)Game.Difficulty.Hard);
+        menu.OnSave();
+
+        Restart();
+        Boot();
+        Assert.NotNull(SaveData.LoadAndMakeCurrent(SaveData.GetDefaultName()));   // as FrontMenu.BindUser loads it
+        Assert.Equal(0.25f, GameOptions.musicVolume);
+        Assert.Equal(Game.Difficulty.Hard, Game.difficulty);
+        Assert.Empty(mErrors);
+    }
+
     [Fact]
     public void PadCancelPutsBackTheVolumesAndTheVibrationTriedOut()
     {
