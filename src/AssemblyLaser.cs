@@ -123,7 +123,7 @@ public class AssemblyLaser : PlayerLaser
 		}
 		base.Update();
 
-		if (GameManager.Instance.paused) {
+		if (GameManager.Instance.phaseManager == null || GameManager.Instance.paused) {
 			return;
 		}
 		updateLasers();

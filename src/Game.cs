@@ -74,9 +74,6 @@ public static class Game
 	}
 
 	/// <summary>
-	/// Platform names of the achievements, one per AchievementIndex (see GameManager.InitSocialConfig).
-	/// </summary>
-	/// <summary>
 	/// Control mode used while the player has not chosen one.
 	/// </summary>
 	const ControlMode kDefaultControlMode = ControlMode.Controller;

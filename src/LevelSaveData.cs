@@ -43,10 +43,6 @@ public class LevelSaveData : ISerializable
         mDirty = true;
     }
 
-    /// <summary>
-    /// Only the four memories are read back. The level-wide scores, chains, attempts and molecule
-    /// flag are not written, so after a load they start at their defaults.
-    /// </summary>
     private LevelSaveData(SerializationInfo info, StreamingContext context)
     {
         // The "as" cast yields null when the stored value is missing or has another type. Later
@@ -55,6 +51,13 @@ public class LevelSaveData : ISerializable
         mMemory2 = info.GetValue("memory2", typeof(MemorySaveData)) as MemorySaveData;
         mMemory3 = info.GetValue("memory3", typeof(MemorySaveData)) as MemorySaveData;
         mMemory4 = info.GetValue("memory4", typeof(MemorySaveData)) as MemorySaveData;
+
+        mPerfectedMolecules = info.GetBoolean("perfectedMolecules");
+        mMaxMoleculesCollected = info.GetInt32("maxMoleculesCollected");
+        mMaxScore = info.GetUInt64("maxScore");
+        mMaxChain = info.GetInt32("maxChain");
+        mMaxPerfectChain = info.GetInt32("maxPerfectChain");
+        mNumAttempts = info.GetInt32("numAttempts");
     }
 
     void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
@@ -65,6 +68,13 @@ public class LevelSaveData : ISerializable
         info.AddValue("memory2", mMemory2);
         info.AddValue("memory3", mMemory3);
         info.AddValue("memory4", mMemory4);
+
+        info.AddValue("perfectedMolecules", mPerfectedMolecules);
+        info.AddValue("maxMoleculesCollected", mMaxMoleculesCollected);
+        info.AddValue("maxScore", mMaxScore);
+        info.AddValue("maxChain", mMaxChain);
+        info.AddValue("maxPerfectChain", mMaxPerfectChain);
+        info.AddValue("numAttempts", mNumAttempts);
     }
 
     /// <summary>

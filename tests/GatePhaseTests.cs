@@ -122,6 +122,18 @@ public class GatePhaseTests : GameTest
         Assert.Empty(mErrors);
     }
 
+    // The gates' path stops the phase before the scene changes: the laser flies on with no phase.
+    [Fact]
+    public void AGatePhaseStoppedByItsPathRunsOnWithoutErrors()
+    {
+        var phase = AssemblyScene(4.5f, new Vector3(0f, 0f, 80));
+        Event(phase.laser, 0.5f, phase.gameObject, "StopPhase");
+        PlayerLoop.RunSeconds(3f);
+        Assert.Contains("AssemblyPhase.StopPhase", mLog);
+        Assert.Null(GameManager.Instance.phaseManager);
+        Assert.Empty(mErrors);
+    }
+
     [Fact]
     public void TheRightLaserHitsAWallTheLeftStickDodgesAndThePhaseEnds()
     {

@@ -68,6 +68,24 @@ public class SaveProfileTests : GameTest
         Assert.Empty(mErrors);
     }
 
+    // The level-wide records, as the collect phase keeps them, come back with the profile.
+    [Fact]
+    public void ALevelsRecordsSurviveASaveAndAFreshLoad()
+    {
+        Boot();
+        GameManager.Instance.levelIndex = 1;
+        LevelSaveData level = SaveData.CreateAndMakeCurrent(SaveData.GetDefaultName()).GetActiveLevel();
+        level.numAttempts++;
+        level.maxScore = 121; level.maxChain = 7; level.perfectedMolecules = true;
+        Assert.True(SaveData.Current.Save());
+
+        SaveData.InvalidateCurrentSave();
+        level = SaveData.LoadAndMakeCurrent("controller").GetActiveLevel();
+        Assert.Equal(new ulong[] { 121, 7, 1 }, new ulong[] { level.maxScore, (ulong)level.maxChain, (ulong)level.numAttempts });
+        Assert.True(level.perfectedMolecules && !level.dirty);
+        Assert.Empty(mErrors);
+    }
+
     [Fact]
     public void ASignedInUserKeepsTheProfileInThePlatformSaveFileWithTitleAndIcon()
     {
