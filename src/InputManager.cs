@@ -517,8 +517,11 @@ public class InputManager : MonoBehaviour
             ReadHands();
             mSenseManager.ReleaseFrame();
 
+            GestureManager gestures = FindObjectOfType<GestureManager>();
+            if (gestures != null) gestures.UpdateHands(mHands);
             for (int i = 0; i < mHands.Length; ++i)
             {
+                if (mHands[i] == null && gestures != null) gestures.AbortHandAt(i);
                 if (mHands[i] == null) continue;
                 mIdleTime = 0f;
                 if (OnHandUpdated != null) OnHandUpdated(mHands[i]);

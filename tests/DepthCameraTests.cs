@@ -37,4 +37,40 @@ public class DepthCameraTests
 			PlayerLoop.Reset();
 		}
 	}
+
+	// A hand across the middle of an 8x6 view, one frame at each x (image space) from from by step.
+	static void Sweep(float from, float step, int frames)
+	{
+		for (int f = 0; f < frames; ++f) {
+			RealSenseHost.ServeFrame(new ushort[48], new[] { new RealSenseHost.Hand { massCenter = new PXCMPointF32((from + f * step) * 8, 3) } });
+			PlayerLoop.Frame();
+		}
+	}
+
+	[Fact]
+	public void HandsSweptAcrossTheViewSwipeAndALostHandStartsAFreshTrack()
+	{
+		PlayerLoop.Reset();
+		Game.ControlMode mode = GameOptions.preferredControlMode;
+		GameOptions.preferredControlMode = Game.ControlMode.Camera;
+		RealSenseHost.Connect(8, 6);
+		var swipes = new List<int>();
+		System.Action<int> onSwipe = swipes.Add;
+		GestureManager.OnSwipe += onSwipe;
+		try {
+			InputManager.CreateSingletonIfNecessary(new GameObject("input"));
+			new GameObject("gestures").AddComponent<GestureManager>();
+			// part of a sweep left, the hand lost, then a sweep right: the old track would end in a swipe left
+			Sweep(0.9f, -0.05f, 6);
+			RealSenseHost.ServeFrame(new ushort[48]);
+			PlayerLoop.Frame();
+			Sweep(0.1f, 0.05f, 11);
+			Assert.Equal(new[] { 1 }, swipes);
+		} finally {
+			GestureManager.OnSwipe -= onSwipe;
+			GameOptions.preferredControlMode = mode;
+			RealSenseHost.Disconnect();
+			PlayerLoop.Reset();
+		}
+	}
 }
