@@ -116,8 +116,8 @@ public class CameraModeTests : GameTest
 		return ring;
 	}
 
-	[Fact]
-	public void HeldHandsPressTheRingMenuButtonsFromLevelToMemoryToTheHandTutorial()
+	// The camera main menu of a new save, its level ring showing.
+	CameraMainMenu MainMenu()
 	{
 		SaveData.CreateSessionAndMakeCurrent("camera");
 		Transform ui = AddCameras();
@@ -137,6 +137,13 @@ public class CameraModeTests : GameTest
 		menu.memScoresGroup = menu.scoreLabel.gameObject;
 		mScene.SetActive(true);
 		PlayerLoop.Frame();
+		return menu;
+	}
+
+	[Fact]
+	public void HeldHandsPressTheRingMenuButtonsFromLevelToMemoryToTheHandTutorial()
+	{
+		CameraMainMenu menu = MainMenu();
 		Assert.True(menu.levelMenu.gameObject.activeSelf);
 
 		Hold(1.2f, Depth(), Hand(0.5f, 0.5f));
@@ -162,6 +169,54 @@ public class CameraModeTests : GameTest
 		PlayerLoop.RunSeconds(2f);
 		Assert.True(tutorial);
 		Assert.Contains("loading into memory 1-1", mLog);
+		Assert.Empty(mErrors);
+	}
+
+	[Fact]
+	public void TheHandTutorialsContinueGoesOnToTheMemoryAndEscapeBackToTheOptions()
+	{
+		PlayerLoop.RegisterScene("tutorialHands", () =>
+		{
+			mScene = new GameObject("tutorial");
+			Button(AddCameras(), 0f, 0f, new EventDelegate(Add<TutorialMenu>("TutorialMenu"), "Continue"));
+		});
+		FrontMenu front = null;
+		PlayerLoop.RegisterScene("frontMenu", () =>
+		{
+			mScene = new GameObject("front");
+			mScene.SetActive(false);
+			front = Add<FrontMenu>("FrontMenu");
+			front.startMenuGroup = new GameObject("Start");
+			front.mainMenuGroup = new GameObject("Main");
+			front.optionsModal = Add<UIWidget>("Options");
+			front.scoresModal = Add<UIWidget>("Scores");
+			Add<FrontMenuStateController>("State");
+			mScene.SetActive(true);
+		});
+
+		// memory 1-1 of a new save: the tutorial, then its continue button held
+		CameraMainMenu menu = MainMenu();
+		menu.Advance();
+		menu.Advance();
+		PlayerLoop.RunSeconds(3f);
+		Assert.Equal("tutorialHands", Application.loadedLevelName);
+		Hold(1.2f, Depth(), Hand(0.5f, 0.5f));
+		PlayerLoop.RunSeconds(2f);
+		Assert.Equal("mainTrack_01", Application.loadedLevelName);
+
+		// from the camera options' tutorial button
+		mScene = new GameObject("options");
+		mScene.SetActive(false);
+		var options = Add<CameraOptionsMenu>("Options");
+		options.depthSlider = Add<UISlider>("Depth");
+		mScene.SetActive(true);
+		options.OpenTutorial();
+		PlayerLoop.RunSeconds(3f);
+		Assert.Equal("tutorialHands", Application.loadedLevelName);
+		PlayerLoop.PressKey(KeyCode.Escape);
+		PlayerLoop.ReleaseKey(KeyCode.Escape);
+		PlayerLoop.RunSeconds(2f);
+		Assert.True(front.optionsModal.cachedGameObject.activeSelf);
 		Assert.Empty(mErrors);
 	}
 
