@@ -71,7 +71,7 @@ public class FrontMenu : MonoBehaviour
 		}
 	}
 
-	private MainMenu mainMenu
+	public MainMenu mainMenu
 	{
 		get
 		{

@@ -18,6 +18,8 @@ public class FrontMenuTests : GameTest
     readonly List<CameraPathAnimator> mPaths = new List<CameraPathAnimator>();
     GameObject mHint, mTeaser;
     FrontMenuStateController mState;
+    ScoresMenu mScores;
+    readonly List<ScoreRow> mRows = new List<ScoreRow>();
 
     public FrontMenuTests()
     {
@@ -90,6 +92,15 @@ public class FrontMenuTests : GameTest
         GameObject main = mFront.mainMenuGroup = Child<TweenAlpha>(root, "MainMenu").gameObject;
         mFront.optionsModal = Child<UIWidget>(root, "Options");
         mFront.scoresModal = Child<UIWidget>(root, "Scores");
+        mScores = mFront.scoresModal.gameObject.AddComponent<ScoresMenu>();
+        for (int i = 0; i < 3; ++i)
+        {
+            var row = Child<ScoreRow>(mScores.gameObject, "Row" + i);
+            row.rank = row.gameObject.AddComponent<UILabel>();
+            row.name = Child<UILabel>(row.gameObject, "Name");
+            row.score = Child<UILabel>(row.gameObject, "Score");
+            mRows.Add(row);
+        }
         mFront.usernameLabel = Child<UILabel>(root, "Username");
         mFront.activeViewpoint = Child(root, "Viewpoint").transform;
         mFront.activeFocalPoint = Child(root, "FocalPoint").transform;
@@ -306,4 +317,40 @@ public class FrontMenuTests : GameTest
         Assert.Equal(MusicChoice.kMenu, MusicManager.Instance.current.choice);
         Assert.Empty(mErrors);
     }
+
+    [Fact]
+    public void TheScoresModalListsTheSelectedMemoryBoardStepsItsFilterAndClosesWithB()
+    {
+        Boot();
+        // memory 2-3 ends with a new best, which the game posts; a rival's best is already on its board
+        Game.primaryUser = User.list[0];
+        SaveData.CreateAndMakeCurrent(SaveData.GetDefaultName());
+        GameManager.Instance.levelIndex = 1;
+        GameManager.Instance.memoryIndex = 2;
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        var unleash = new GameObject("Unleash").AddComponent<UnleashPhase>();
+        PlayerLoop.Frame();
+        GameManager.Instance.score.Reset();
+        unleash.StartPhase();
+        GameManager.Instance.score.IncreaseScore(1200);
+        unleash.StopPhase();
+        PlayerLoop.Frame();
+        System.IO.File.AppendAllText(mBase + "/NorleTec/Laserlife/leaderboards.txt", "2-3-normal\t7\t9000\tRival\n");
+
+        Enter(FrontMenu.Source.PauseMenu);
+        Press(Pad.Y);
+        string me = "2 " + Game.primaryUser.name + " 1200";
+        Assert.Equal(new[] { "1 Rival 9000", me, "" }, mRows.ConvertAll(Row));
+        mScores.NextFilter(); // friends: the user's own entry
+        PlayerLoop.Frame();
+        Assert.Equal(new[] { me, "", "" }, mRows.ConvertAll(Row));
+
+        Press(Pad.B);
+        Assert.False(mFront.scoresModal.gameObject.activeSelf);
+        Press(Pad.Right);
+        Assert.Equal(3, mMemories[1].selectedIndex);
+        Assert.Empty(mErrors);
+    }
+
+    static string Row(ScoreRow r) { return r.visible ? r.rank.text + " " + r.name.text + " " + r.score.text : ""; }
 }
