@@ -338,56 +338,63 @@ public class InputManager : MonoBehaviour
 
     /// <summary>
     /// The GameInput actions the menus, the pause and the collect phase read. Start confirms on the
-    /// start screen, opens the options in the main menu and pauses in play.
+    /// start screen, opens the options in the main menu and pauses in play; in the scores screen the
+    /// scores button steps the difficulty and the shoulders turn the pages.
     /// </summary>
     static void SetButtonAliases(Gamepad pad)
     {
         const GameInput.Action kStart = GameInput.Action.MenuConfirm | GameInput.Action.MenuOptions | GameInput.Action.Pause;
+        const GameInput.Action kScores = GameInput.Action.MenuScores | GameInput.Action.MenuDifficulty;
+        const GameInput.Action kLeft = GameInput.Action.CollectLeft | GameInput.Action.MenuPrevPage;
+        const GameInput.Action kRight = GameInput.Action.CollectRight | GameInput.Action.MenuNextPage;
         switch (pad.type)
         {
         case Gamepad.Type.Dualshock3:
             SetAlias(pad, (int)Dualshock3.ButtonIndex.Cross, GameInput.Action.MenuConfirm);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.Circle, GameInput.Action.MenuCancel);
-            SetAlias(pad, (int)Dualshock3.ButtonIndex.Triangle, GameInput.Action.MenuScores);
+            SetAlias(pad, (int)Dualshock3.ButtonIndex.Triangle, kScores);
+            SetAlias(pad, (int)Dualshock3.ButtonIndex.Square, GameInput.Action.MenuFilter);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.Start, kStart);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.Select, GameInput.Action.MenuCancel);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.Up, GameInput.Action.MenuUp);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.Down, GameInput.Action.MenuDown);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.Left, GameInput.Action.MenuLeft);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.Right, GameInput.Action.MenuRight);
-            SetAlias(pad, (int)Dualshock3.ButtonIndex.L1, GameInput.Action.CollectLeft);
+            SetAlias(pad, (int)Dualshock3.ButtonIndex.L1, kLeft);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.L2, GameInput.Action.CollectLeft);
-            SetAlias(pad, (int)Dualshock3.ButtonIndex.R1, GameInput.Action.CollectRight);
+            SetAlias(pad, (int)Dualshock3.ButtonIndex.R1, kRight);
             SetAlias(pad, (int)Dualshock3.ButtonIndex.R2, GameInput.Action.CollectRight);
             break;
         case Gamepad.Type.Dualshock4:
             SetAlias(pad, (int)Dualshock4.ButtonIndex.Cross, GameInput.Action.MenuConfirm);
             SetAlias(pad, (int)Dualshock4.ButtonIndex.Circle, GameInput.Action.MenuCancel);
-            SetAlias(pad, (int)Dualshock4.ButtonIndex.Triangle, GameInput.Action.MenuScores);
+            SetAlias(pad, (int)Dualshock4.ButtonIndex.Triangle, kScores);
+            SetAlias(pad, (int)Dualshock4.ButtonIndex.Square, GameInput.Action.MenuFilter);
             SetAlias(pad, (int)Dualshock4.ButtonIndex.Options, kStart);
             SetAlias(pad, (int)Dualshock4.ButtonIndex.Up, GameInput.Action.MenuUp);
             SetAlias(pad, (int)Dualshock4.ButtonIndex.Down, GameInput.Action.MenuDown);
             SetAlias(pad, (int)Dualshock4.ButtonIndex.Left, GameInput.Action.MenuLeft);
             SetAlias(pad, (int)Dualshock4.ButtonIndex.Right, GameInput.Action.MenuRight);
-            SetAlias(pad, (int)Dualshock4.ButtonIndex.L1, GameInput.Action.CollectLeft);
+            SetAlias(pad, (int)Dualshock4.ButtonIndex.L1, kLeft);
             SetAlias(pad, (int)Dualshock4.ButtonIndex.L2, GameInput.Action.CollectLeft);
-            SetAlias(pad, (int)Dualshock4.ButtonIndex.R1, GameInput.Action.CollectRight);
+            SetAlias(pad, (int)Dualshock4.ButtonIndex.R1, kRight);
             SetAlias(pad, (int)Dualshock4.ButtonIndex.R2, GameInput.Action.CollectRight);
             break;
         default:
             // Xbox layout, which SDL game controllers and the other pads report too
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.A, GameInput.Action.MenuConfirm);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.B, GameInput.Action.MenuCancel);
-            SetAlias(pad, (int)XboxGamepad.ButtonIndex.Y, GameInput.Action.MenuScores);
+            SetAlias(pad, (int)XboxGamepad.ButtonIndex.Y, kScores);
+            SetAlias(pad, (int)XboxGamepad.ButtonIndex.X, GameInput.Action.MenuFilter);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.Start, kStart);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.Back, GameInput.Action.MenuCancel);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.Up, GameInput.Action.MenuUp);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.Down, GameInput.Action.MenuDown);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.Left, GameInput.Action.MenuLeft);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.Right, GameInput.Action.MenuRight);
-            SetAlias(pad, (int)XboxGamepad.ButtonIndex.LeftShoulder, GameInput.Action.CollectLeft);
+            SetAlias(pad, (int)XboxGamepad.ButtonIndex.LeftShoulder, kLeft);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.LeftTrigger, GameInput.Action.CollectLeft);
-            SetAlias(pad, (int)XboxGamepad.ButtonIndex.RightShoulder, GameInput.Action.CollectRight);
+            SetAlias(pad, (int)XboxGamepad.ButtonIndex.RightShoulder, kRight);
             SetAlias(pad, (int)XboxGamepad.ButtonIndex.RightTrigger, GameInput.Action.CollectRight);
             break;
         }

@@ -341,8 +341,7 @@ public class FrontMenuTests : GameTest
         Press(Pad.Y);
         string me = "2 " + Game.primaryUser.name + " 1200";
         Assert.Equal(new[] { "1 Rival 9000", me, "" }, mRows.ConvertAll(Row));
-        mScores.NextFilter(); // friends: the user's own entry
-        PlayerLoop.Frame();
+        Press(Pad.X); // friends: the user's own entry
         Assert.Equal(new[] { me, "", "" }, mRows.ConvertAll(Row));
 
         Press(Pad.B);

@@ -126,8 +126,9 @@ public class GamepadTests : GameTest
 
     // rules
 
-    // Button indices of each layout carrying confirm, cancel, scores, start (confirm | options | pause),
-    // up, down, left, right, collect left, collect right; the rest carry nothing.
+    // Button indices of each layout carrying confirm, cancel, scores (| difficulty), start (confirm | options | pause),
+    // up, down, left, right, collect left, collect right (the shoulder first: | previous, next page); button 2 filters;
+    // the rest carry nothing.
     [Theory]
     [InlineData(Gamepad.Type.Dualshock3, new[] { 0 }, new[] { 1, 9 }, 3, 8, 11, 12, 13, 14, new[] { 4, 15 }, new[] { 5, 16 })]
     [InlineData(Gamepad.Type.Dualshock4, new[] { 0 }, new[] { 1 }, 3, 14, 4, 5, 6, 7, new[] { 8, 10 }, new[] { 9, 11 })]
@@ -140,13 +141,15 @@ public class GamepadTests : GameTest
         int pad = Plug(type);
         var expected = new Dictionary<int, A>
         {
-            [scores] = A.MenuScores, [start] = A.MenuConfirm | A.MenuOptions | A.Pause,
+            [scores] = A.MenuScores | A.MenuDifficulty, [2] = A.MenuFilter, [start] = A.MenuConfirm | A.MenuOptions | A.Pause,
             [up] = A.MenuUp, [down] = A.MenuDown, [left] = A.MenuLeft, [right] = A.MenuRight,
         };
         foreach (int b in confirm) expected[b] = A.MenuConfirm;
         foreach (int b in cancel) expected[b] = A.MenuCancel;
         foreach (int b in collectLeft) expected[b] = A.CollectLeft;
         foreach (int b in collectRight) expected[b] = A.CollectRight;
+        expected[collectLeft[0]] |= A.MenuPrevPage;
+        expected[collectRight[0]] |= A.MenuNextPage;
 
         var got = new Dictionary<int, A>();
         Gamepad.ButtonNotification onDown = (g, b, alias) => { if (g == bound) got[b] = (A)alias; };
