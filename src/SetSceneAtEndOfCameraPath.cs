@@ -45,7 +45,17 @@ public class SetSceneAtEndOfCameraPath : MonoBehaviour
                 duration = animator.GetPathDuration() - fadeDelay;
             }
 
-            GameManager.Instance.StartLoadingScene(sceneName, null);
+            // The front menu reopens by the source: the memory menu, or the level menu after a
+            // level's fourth (last) memory; the credits after the finale return to the level menu.
+            if (sceneName == "frontMenu")
+            {
+                FrontMenu.StartLoading(GameManager.Instance.memoryIndex == 3 ? FrontMenu.Source.LevelEnd : FrontMenu.Source.MemoryEnd);
+            }
+            else
+            {
+                if (sceneName == "credits") CreditsMenu.source = FrontMenu.Source.EndCredits;
+                GameManager.Instance.StartLoadingScene(sceneName, null);
+            }
 
             if (hasAnimFinished)
             {

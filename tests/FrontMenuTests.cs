@@ -38,7 +38,10 @@ public class FrontMenuTests : GameTest
         if (mPad >= 0) NativeStub_DisconnectGamepad(mPad);
         SaveData.InvalidateCurrentSave();
         Game.primaryUser = null;
+        sCreditsSource.SetValue(null, FrontMenu.Source.OptionsMenuCredits);
     }
+
+    static readonly System.Reflection.FieldInfo sCreditsSource = typeof(FrontMenu).Assembly.GetType("CreditsMenu").GetField("source");
 
     static GameObject Child(GameObject parent, string name)
     {
@@ -83,6 +86,7 @@ public class FrontMenuTests : GameTest
         sfx.AddComponent<GUISFXManager>().templateGUISFXSource = new GameObject("template").AddComponent<AudioSource>();
         sfx.SetActive(true);
         mLevels = Ring("LevelRing", 3);
+        mMemories.Clear(); mRows.Clear();   // a scene loaded again
         for (int i = 0; i < 3; ++i) mMemories.Add(Ring("MemoryRing" + (i + 1), 4));
 
         var root = new GameObject("FrontMenu");
@@ -291,6 +295,47 @@ public class FrontMenuTests : GameTest
         Assert.Equal(1, mMemories[1].selectedIndex);
         Assert.Equal(MusicChoice.kMenu, MusicManager.Instance.current.choice);
         Assert.Equal(2, MusicManager.Instance.currentMenuLevelIndex);
+        Assert.Empty(mErrors);
+    }
+
+    // A scene's end path, as a memory's last scene and the finale hold it, loading the next scene.
+    void EndPath(int memoryIndex, string scene)
+    {
+        GameManager.Instance.memoryIndex = memoryIndex;
+        CameraPathAnimator path = Path("EndPath", 1f, null);
+        path.playOnStart = true;
+        var exit = path.gameObject.AddComponent<SetSceneAtEndOfCameraPath>();
+        exit.sceneName = scene; exit.fadeDelay = 0.5f;
+        PlayerLoop.RunSeconds(1.5f);
+    }
+
+    [Fact]
+    public void TheEndOfAMemoryALevelAndTheFinalesCreditsReopenTheirMenus()
+    {
+        Boot();
+        SaveProgress();
+        Game.primaryUser = User.list[0];
+        SaveData.LoadAndMakeCurrent(SaveData.GetDefaultName());
+        mPad = NativeStub_ConnectGamepad((int)Gamepad.Type.Xbox);
+        PlayerLoop.RegisterScene("frontMenu", BuildFrontScene);
+        PlayerLoop.RegisterScene("credits", () =>
+        {
+            new GameObject("UI Camera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
+            new GameObject("Credits").AddComponent(sCreditsSource.DeclaringType);
+        });
+        GameManager.Instance.levelIndex = 1;
+
+        EndPath(1, "frontMenu");        // memory 2-2: its ring again
+        Assert.False(mState.watchingIntroCutscene || mFront.startMenuGroup.activeSelf || mMenu.IsLevelMenu);
+        Assert.Equal(1, mMemories[1].selectedIndex);
+        EndPath(3, "frontMenu");        // memory 2-4, the level's last: the level ring
+        Assert.True(mMenu.IsLevelMenu && !mFront.startMenuGroup.activeSelf);
+
+        EndPath(3, "credits");          // the finale's end: the credits, skipped, then the level ring
+        Assert.Equal("credits", Application.loadedLevelName);
+        Press(Pad.B);
+        PlayerLoop.RunSeconds(1.5f);
+        Assert.True(mMenu.IsLevelMenu && !mFront.optionsModal.gameObject.activeSelf);
         Assert.Empty(mErrors);
     }
 
