@@ -144,10 +144,10 @@ EXPORT void BeatSpectra_Process(BeatSpectra *b, ChromaticSpectra *c)
     for (i = 0; i < n; ++i) {
         float sum = 0, sq = 0;
         for (h = 0; h < b->count; ++h)
-            sum += ((float *)&b->history[h])[i];
+            sum += ((float *)history(b, h))[i];
         e[i] = b->count ? sum / b->count : 0;
         for (h = 0; h < b->count; ++h)
-            sq += (((float *)&b->history[h])[i] - e[i]) * (((float *)&b->history[h])[i] - e[i]);
+            sq += (((float *)history(b, h))[i] - e[i]) * (((float *)history(b, h))[i] - e[i]);
         v[i] = b->count ? sq / b->count : 0;
         beat[i] = b->count && now[i] - e[i] > sqrtf(v[i]) ? now[i] - e[i] : 0;
     }

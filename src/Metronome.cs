@@ -249,6 +249,7 @@ public class Metronome : MonoBehaviour
         mLastEighthBeatTime		= 0.0f;
         mLastSixteenthBeatTime  = 0.0f;
         mLastUpdateTime			= 0.0f;
+        executed8thBeat = executed16thBeat = executed3_16thBeat = executed32ndBeat = false;
         
         mFrameNumber			= 0;
         mUpdateNumber			= 0;
@@ -433,8 +434,8 @@ public class Metronome : MonoBehaviour
 		}
 		else if( executed32ndBeat == false && mRunningTime - mLastBeatTime >= mTimePerBeat * 7.0/8.0 - dt / 2.0) //7/8ths beat check
 		{
-			// The 32nd branches share one flag that every 16th, 8th and beat step clears, so each
-			// odd 32nd fires once between them.
+			// The odd 32nd branches share one flag that every 16th, 8th and beat step clears, and each
+			// ends where the next step's time begins, so it fires once, in its own eighth.
 			executed32ndBeat			=  true;
 			hitThirtySecond				=  true;
 			Execute32ndBeatCallbacks();
@@ -455,7 +456,7 @@ public class Metronome : MonoBehaviour
 			
 			executed32ndBeat			=  false;
 		}
-		else if( executed32ndBeat == false && mRunningTime - mLastBeatTime >= mTimePerBeat * 5.0/8.0 - dt / 2.0) //5/8ths beat check
+		else if( executed32ndBeat == false && mRunningTime - mLastBeatTime >= mTimePerBeat * 5.0/8.0 - dt / 2.0 && mRunningTime - mLastBeatTime < mTimePerBeat * 6.0/8.0 - dt / 2.0) //5/8ths beat check
 		{
 			executed32ndBeat			=  true;
 			hitThirtySecond				=  true;
@@ -482,7 +483,7 @@ public class Metronome : MonoBehaviour
 			
 			executed32ndBeat			=  false;
 		}
-		else if( executed32ndBeat == false && mRunningTime - mLastBeatTime >= mTimePerBeat * 3.0/8.0 - dt / 2.0) //3/8ths beat check
+		else if( executed32ndBeat == false && mRunningTime - mLastBeatTime >= mTimePerBeat * 3.0/8.0 - dt / 2.0 && mRunningTime - mLastBeatTime < mTimePerBeat * 4.0/8.0 - dt / 2.0) //3/8ths beat check
 		{
 			executed32ndBeat			=  true;
 			hitThirtySecond				=  true;
@@ -504,7 +505,7 @@ public class Metronome : MonoBehaviour
 			
 			executed32ndBeat			=  false;
 		}
-		else if( executed32ndBeat == false && mRunningTime - mLastBeatTime >= mTimePerBeat * 1.0/8.0 - dt / 2.0) //1/8ths beat check
+		else if( executed32ndBeat == false && mRunningTime - mLastBeatTime >= mTimePerBeat * 1.0/8.0 - dt / 2.0 && mRunningTime - mLastBeatTime < mTimePerBeat * 2.0/8.0 - dt / 2.0) //1/8ths beat check
 		{
 			executed32ndBeat			=  true;
 			hitThirtySecond				=  true;

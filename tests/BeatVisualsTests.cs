@@ -8,7 +8,7 @@ public class BeatVisualsTests : GameTest
 {
     static Metronome Metro { get { return Metronome.Instance; } }
 
-    // Memory 1-1's intro: silent for 2 s, then a 440 Hz note (A5: octave band 5, spectrum slice 24).
+    // Memory 1-1's intro: silent until 60 ms before beat 4 (2.18 s), then a 440 Hz note (A5: octave band 5, slice 24).
     static void PlayNote()
     {
         MusicManager.Instance.CueMemoryMusic(1, 1);
@@ -22,7 +22,7 @@ public class BeatVisualsTests : GameTest
         for (int i = 0; i < data.Length; i++)
         {
             float t = (float)(i / clip.channels) / clip.frequency;
-            data[i] = 0.005f * Mathf.Clamp01((t - 2f) * 10f) * Mathf.Sin(2 * Mathf.PI * 440f * t);
+            data[i] = 0.005f * Mathf.Clamp01((t - 2.12f) * 10f) * Mathf.Sin(2 * Mathf.PI * 440f * t);
         }
         clip.SetData(data, 0);
     }

@@ -91,6 +91,40 @@ public class MusicTests : GameTest
         Assert.Empty(mErrors);
     }
 
+    // Each 32nd of a beat fires once, in order, on the frame nearest its eighth of the beat.
+    [Fact]
+    public void Metronome32ndsFireOnTheirOwnEighthsOfTheBeat()
+    {
+        Boot();
+        foreach (int bpm in new[] { 110, 150 })
+        {
+            Metronome.Instance.Initialize(bpm, 4);
+            var ticks = new List<double>();
+            Metronome.Callback on32nd = () => ticks.Add(Metronome.Instance.elapsedTime);
+            Metronome.On32ndBeat += on32nd;
+            try { while (Metronome.Instance.elapsedTime < 120.0 / bpm) PlayerLoop.Frame(); }
+            finally { Metronome.On32ndBeat -= on32nd; }
+            Assert.Equal(16, ticks.Count);                 // two beats
+            for (int k = 0; k < 16; k++) Assert.InRange(ticks[k] - (k + 1) * 7.5 / bpm, -0.009, 0.009);
+        }
+    }
+
+    // Switching to the credits (90 bpm) past the level track's first sixteenth restarts the beat clock.
+    [Fact]
+    public void TrackSwitchMidBeatGivesTheNewTracksFirstSixteenth()
+    {
+        Boot();
+        Play<MusicObject>(() => Music.CueMainTrackMusic(1));
+        PlayerLoop.RunSeconds(0.2f);                       // a 110 bpm sixteenth is 0.136 s
+        Play<SimpleMusic>(() => Music.CueMusic(MusicChoice.kCredits));
+        var sixteenths = new List<double>();
+        Metronome.Callback on16th = () => sixteenths.Add(Metronome.Instance.elapsedTime);
+        Metronome.On16thBeat += on16th;
+        try { PlayerLoop.RunSeconds(0.25f); }
+        finally { Metronome.On16thBeat -= on16th; }
+        Assert.InRange(Assert.Single(sixteenths) - 15.0 / 90, -0.009, 0.009);
+    }
+
     [Fact]
     public void MemoryMusicPlaysIntroLoopOutroAfterTheLevelTrackFades()
     {

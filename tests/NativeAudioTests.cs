@@ -87,6 +87,25 @@ public class NativeAudioTests
         }
     }
 
+    // A steady tone fed to the beat tracker: from the second frame its mean is the tone's level, and nothing beats.
+    [Fact]
+    public void BeatTrackerMeanOfASteadyToneIsItsLevel()
+    {
+        using (Envelope env = Envelope.CreateHamming(4096))
+        using (Spectra sp = Analyze(Tone(4096, 523.25, 44100), env, 4096))
+        using (ChromaticSpectra chrom = ChromaticSpectra.Create_BandProcess(sp, ChromaticSpectra.time(4096, 44100)))
+        using (BeatSpectra beat = BeatSpectra.Create())
+            for (int frame = 0; frame < 3; frame++)
+            {
+                beat.process(chrom);
+                for (int i = 0; i < chrom.spectra.len && frame > 0; i++)
+                {
+                    Assert.Equal(chrom.spectra[i], beat.e[i]);
+                    Assert.Equal(0f, beat.b[i]);
+                }
+            }
+    }
+
     // A 1000-frame clip at 1000 Hz holding its frame index f (left) and f * rightOffset (right).
     static AudioClip Clip(int channels, int rightOffset)
     {
