@@ -38,7 +38,6 @@ public class FrontMenuTests : GameTest
         if (mPad >= 0) NativeStub_DisconnectGamepad(mPad);
         SaveData.InvalidateCurrentSave();
         Game.primaryUser = null;
-        sCreditsSource.SetValue(null, FrontMenu.Source.OptionsMenuCredits);
     }
 
     static readonly System.Reflection.FieldInfo sCreditsSource = typeof(FrontMenu).Assembly.GetType("CreditsMenu").GetField("source");
@@ -351,6 +350,7 @@ public class FrontMenuTests : GameTest
             new GameObject("Credits").AddComponent(typeof(FrontMenu).Assembly.GetType("CreditsMenu"));
         });
         // as OptionsMenu.OpenCredits
+        sCreditsSource.SetValue(null, FrontMenu.Source.OptionsMenuCredits);
         MusicManager.Instance.CueMusic(MusicChoice.kCredits);
         GameManager.Instance.StartLoadingScene("credits", () => GameManager.Instance.AllowSceneActivation(true));
         PlayerLoop.Frames(5);

@@ -206,6 +206,7 @@ public class HudTests : GameTest
             text = new GameObject("Names").transform;
             ((System.Collections.Generic.List<Transform>)credits.GetType().GetField("scrollList").GetValue(credits)).Add(text);
         });
+        typeof(FrontMenu).Assembly.GetType("CreditsMenu").GetField("source").SetValue(null, FrontMenu.Source.OptionsMenuCredits);
         MusicManager.Instance.CueMusic(MusicChoice.kCredits);   // as OptionsMenu.OpenCredits
         GameManager.Instance.StartLoadingScene("credits", () => GameManager.Instance.AllowSceneActivation(true));
         for (int i = 0; i < 120 && Application.loadedLevelName != "credits"; i++) PlayerLoop.Frame();
