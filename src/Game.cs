@@ -158,9 +158,18 @@ public static class Game
 	/// </summary>
 	public static atrophy.Leaderboard GetActiveMemoryLeaderboard()
 	{
-		if (GameManager.Instance == null || atrophy.Leaderboard.list == null) return null;
+		if (GameManager.Instance == null) return null;
+		return GetMemoryLeaderboard(GameManager.Instance.levelIndex, GameManager.Instance.memoryIndex, difficulty);
+	}
 
-		string name = (GameManager.Instance.levelIndex + 1) + "-" + (GameManager.Instance.memoryIndex + 1) + "-" + difficulty.ToString().ToLower();
+	/// <summary>
+	/// The board of a memory (0-based indices) at a difficulty, or null when the platform has none.
+	/// </summary>
+	public static atrophy.Leaderboard GetMemoryLeaderboard(int levelIndex, int memoryIndex, Difficulty difficulty)
+	{
+		if (atrophy.Leaderboard.list == null) return null;
+
+		string name = (levelIndex + 1) + "-" + (memoryIndex + 1) + "-" + difficulty.ToString().ToLower();
 		foreach (atrophy.Leaderboard board in atrophy.Leaderboard.list) {
 			if (board != null && board.name == name) return board;
 		}

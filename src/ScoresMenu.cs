@@ -59,25 +59,10 @@ public class ScoresMenu : MonoBehaviour
     /// </summary>
     private Leaderboard FindLeaderboard()
     {
-        if (Leaderboard.list == null)
-        {
-            return null;
-        }
-
         MainMenu menu = mFrontMenu.mainMenu;
         int levelIndex = menu.levelMenu.selectedIndex;
         int memoryIndex = (menu.IsLevelMenu ? 0 : menu.memoryMenus[levelIndex].selectedIndex);
-
-        // Named as GameManager.InitSocialConfig names them, e.g. "2-3-hard".
-        string name = (levelIndex + 1) + "-" + (memoryIndex + 1) + "-" + mDifficulty.ToString().ToLower();
-        foreach (Leaderboard board in Leaderboard.list)
-        {
-            if (board.name == name)
-            {
-                return board;
-            }
-        }
-        return null;
+        return Game.GetMemoryLeaderboard(levelIndex, memoryIndex, mDifficulty);
     }
 
     private void Retrieve()
