@@ -380,7 +380,7 @@ public class FrontMenuTests : GameTest
         GameManager.Instance.score.IncreaseScore(1200);
         unleash.StopPhase();
         PlayerLoop.Frame();
-        System.IO.File.AppendAllText(mBase + "/NorleTec/Laserlife/leaderboards.txt", "2-3-normal\t7\t9000\tRival\n");
+        System.IO.File.AppendAllText(SaveFolder(mLog, mBase) + "/leaderboards.txt", "2-3-normal\t7\t9000\tRival\n");
 
         Enter(FrontMenu.Source.PauseMenu);
         Press(Pad.Y);

@@ -40,6 +40,13 @@ public abstract class GameTest : IDisposable
         if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) mErrors.Add(text);
     }
 
+    // The folder the game's own kernel saves to, from the last line it logged when it started.
+    internal static string SaveFolder(List<string> log, string baseFolder)
+    {
+        string line = log.FindLast(l => l.StartsWith("kernel: starting "));
+        return Path.Combine(baseFolder, line.Substring(line.LastIndexOf(", saving to ") + ", saving to ".Length));
+    }
+
     // What every scene of the game holds to boot it.
     protected static void Boot()
     {

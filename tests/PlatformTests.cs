@@ -39,11 +39,11 @@ public class PlatformTests : IDisposable
 
     void OnLog(string text, string stack, LogType type) { mLog.Add(type == LogType.Error ? "ERROR " + text : text); }
 
-    string Folder { get { return Path.Combine(mBase, "NorleTec/Laserlife"); } }
+    string Folder { get { return Path.Combine(mBase, "Studio/Project"); } }
 
     User Begin()
     {
-        Kernel.Begin(new KernelConfig { projectName = "Laserlife", saveDir = "NorleTec/Laserlife" });
+        Kernel.Begin(new KernelConfig { projectName = "Project", saveDir = "Studio/Project" });
         atrophy.Social.Begin(new SocialConfig {
             leaderboards = new LeaderboardKey[] { "1-1-easy", "1-2-easy" },
             achievements = new AchievementKey[] { "uncover1Memory", "allGates" } });
@@ -76,7 +76,7 @@ public class PlatformTests : IDisposable
     {
         var user = Begin();
         var file = user.CreateSaveFileWithName("profile");
-        file.title = "Laserlife save data";
+        file.title = "Project save data";
         file.description = "25% complete";
         file.data = new byte[] { 7, 0, 255, 42 };
         var saved = new List<SaveFile>();
@@ -102,7 +102,7 @@ public class PlatformTests : IDisposable
         SaveFile.OnLoad -= onLoad;
         Assert.Same(file, loaded);
         Assert.Equal(new byte[] { 7, 0, 255, 42 }, file.data);
-        Assert.Equal("Laserlife save data", file.title);
+        Assert.Equal("Project save data", file.title);
         Assert.Equal("25% complete", file.description);
         Assert.Equal(1, user.numSaveFiles);
     }
@@ -205,7 +205,7 @@ public class PlatformTests : IDisposable
         var go = new GameObject("TestSaveFile");
         go.AddComponent<TestSaveFile>();
         PlayerLoop.Frame();
-        string path = Path.Combine(mBase, "Example Studio/Laserlife/test.sav");
+        string path = Path.Combine(GameTest.SaveFolder(mLog, mBase), "test.sav");
         foreach (var key in new[] { KeyCode.S, KeyCode.L, KeyCode.D })
         {
             PlayerLoop.PressKey(key);

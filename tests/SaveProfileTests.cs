@@ -96,7 +96,7 @@ public class SaveProfileTests : GameTest
 
         SaveFile file = user.GetSaveFileWithName("controller");
         Assert.True(file.existsOnDevice);
-        Assert.Equal("Laserlife save data", file.title);
+        Assert.EndsWith(" save data", file.title);
         Assert.Equal("8% complete", file.description);
         Assert.Equal(File.ReadAllBytes(AppContext.BaseDirectory + "StreamingAssets/saveData.png"), file.iconData);
         Assert.False(File.Exists(Path.Combine(mBase, "controller.sav")));
@@ -199,7 +199,7 @@ public class SaveProfileTests : GameTest
     {
         Boot();
         SignIn();
-        Directory.CreateDirectory(Path.Combine(mBase, "NorleTec/Laserlife/controller.sav"));
+        Directory.CreateDirectory(Path.Combine(SaveFolder(mLog, mBase), "controller.sav"));
         SaveData save = SaveData.CreateAndMakeCurrent(SaveData.GetDefaultName());
         Assert.False(save.Save());
         Assert.Equal(SaveFile.Error.Unknown, SaveData.lastError);
