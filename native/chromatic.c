@@ -116,6 +116,8 @@ EXPORT ChromaticSpectra *BeatSpectra_GetEnergies(BeatSpectra *b) { return b ? &b
 EXPORT ChromaticSpectra *BeatSpectra_GetVariances(BeatSpectra *b) { return b ? &b->variances : NULL; }
 EXPORT int BeatSpectra_Ready(BeatSpectra *b) { return b && b->count >= NUM_HISTORIES; }
 EXPORT int BeatSpectra_NumHistories(BeatSpectra *b) { return b ? b->count : 0; }
+EXPORT int BeatSpectra_NumSpectra(BeatSpectra *b) { (void)b; return NUM_SPECTRA; }
+EXPORT int BeatSpectra_NumBands(BeatSpectra *b) { (void)b; return NUM_BANDS; }
 
 /* index 0 is the newest spectrum */
 static ChromaticSpectra *history(BeatSpectra *b, int index)

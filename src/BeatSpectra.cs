@@ -118,13 +118,13 @@ public class BeatSpectra : IDisposable
     /// </summary>
     public FloatArray SpectraHistory(int index)
     {
-        FloatArray fa = new FloatArray(BeatSpectra_BeatSpectraHistory(bt, index), ChromaticSpectra_NumSpectra(bt));
+        FloatArray fa = new FloatArray(BeatSpectra_BeatSpectraHistory(bt, index), BeatSpectra_NumSpectra(bt));
         return fa;
     }
 
     public FloatArray BandHistory(int index)
     {
-        FloatArray fa = new FloatArray(BeatSpectra_BeatBandHistory(bt, index), ChromaticSpectra_NumBands(bt));
+        FloatArray fa = new FloatArray(BeatSpectra_BeatBandHistory(bt, index), BeatSpectra_NumBands(bt));
         return fa;
     }
 

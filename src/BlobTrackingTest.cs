@@ -9,6 +9,8 @@ public class BlobTrackingTest : MonoBehaviour
     private PXCMBlobData mBlobData;
     private PXCMHandData mHandData;
     private PXCMImage mLatestDepthImage;
+    // The frame callbacks run on the streaming thread; the outputs are updated, read and released under this lock.
+    private readonly object mLock = new object();
 
     void Start()
     {
@@ -70,17 +72,20 @@ public class BlobTrackingTest : MonoBehaviour
     {
         // Each output is released before the manager it came from, and the manager goes last. The
         // null checks let teardown run after a partial Start.
-        if (mHandData != null)
+        lock (mLock)
         {
-            mSenseManager.PauseHand(true);
-            mHandData.Dispose();
-            mHandData = null;
-        }
-        if (mBlobData != null)
-        {
-            mSenseManager.PauseBlob(true);
-            mBlobData.Dispose();
-            mBlobData = null;
+            if (mHandData != null)
+            {
+                mSenseManager.PauseHand(true);
+                mHandData.Dispose();
+                mHandData = null;
+            }
+            if (mBlobData != null)
+            {
+                mSenseManager.PauseBlob(true);
+                mBlobData.Dispose();
+                mBlobData = null;
+            }
         }
         if (mSenseManager != null)
         {
@@ -98,12 +103,15 @@ public class BlobTrackingTest : MonoBehaviour
     private pxcmStatus OnNewFrame(int mid, PXCMBase module, PXCMCapture.Sample sample)
     {
         // Each output is refreshed only when its own module has processed the frame.
-        if (module.GetType() == typeof(PXCMBlobModule) && mBlobData != null)
+        lock (mLock)
         {
-            mBlobData.Update();
-        } else if (module.GetType() == typeof(PXCMHandModule) && mHandData != null)
-        {
-            mHandData.Update();
+            if (module.GetType() == typeof(PXCMBlobModule) && mBlobData != null)
+            {
+                mBlobData.Update();
+            } else if (module.GetType() == typeof(PXCMHandModule) && mHandData != null)
+            {
+                mHandData.Update();
+            }
         }
 
         return pxcmStatus.PXCM_STATUS_NO_ERROR;
@@ -112,14 +120,20 @@ public class BlobTrackingTest : MonoBehaviour
     void Update()
     {
         PXCMBlobData.IBlob[] blobs = new PXCMBlobData.IBlob[2];
-        var blobCount = mBlobData.QueryNumberOfBlobs();
-
-        for (int i = 0; i < blobCount; i++)
+        lock (mLock)
         {
-            // Right-to-left order makes index 0 the rightmost blob.
-            pxcmStatus status = mBlobData.QueryBlobByAccessOrder(i, PXCMBlobData.AccessOrderType.ACCESS_ORDER_RIGHT_TO_LEFT, out blobs[i]);
-            PXCMPoint3DF32 leftEx = blobs[i].QueryExtremityPoint(PXCMBlobData.ExtremityType.EXTREMITY_TOP_MOST);
-            Debug.Log("Hand " + i + ": " + leftEx.x + ", " + leftEx.y);
+            // No blob output when the module was unavailable, or after OnDisable released it.
+            if (mBlobData == null)
+                return;
+            var blobCount = mBlobData.QueryNumberOfBlobs();
+
+            for (int i = 0; i < blobCount; i++)
+            {
+                // Right-to-left order makes index 0 the rightmost blob.
+                pxcmStatus status = mBlobData.QueryBlobByAccessOrder(i, PXCMBlobData.AccessOrderType.ACCESS_ORDER_RIGHT_TO_LEFT, out blobs[i]);
+                PXCMPoint3DF32 leftEx = blobs[i].QueryExtremityPoint(PXCMBlobData.ExtremityType.EXTREMITY_TOP_MOST);
+                Debug.Log("Hand " + i + ": " + leftEx.x + ", " + leftEx.y);
+            }
         }
     }
 }

@@ -107,6 +107,7 @@ public class MergeTest : MonoBehaviour
     }
 
     void processConstraints() {
+        if (!target) return;
         var targ_pos_local = transform.InverseTransformPoint(target.position);
         // Divide by window so the target sits in the same normalized plane as planarOffsets.
         var planar_targ = new Vector2(targ_pos_local.x/window.x, targ_pos_local.y/window.y);

@@ -78,10 +78,9 @@ public static class MusicBandExtensions {
             case "a":
             case "A":
                 return MusicBand.kA;
-            // A sharp with no octave maps to the octave-3 sharp, not to a pitch-class value.
             case "aSharp":
             case "ASharp":
-                return MusicBand.kA3Sharp;
+                return MusicBand.kASharp;
             }
             break;
         case 'b':
@@ -158,7 +157,7 @@ public static class MusicBandExtensions {
                 return MusicBand.kC;
             case "cSharp":
             case "CSharp":
-                return MusicBand.kC3Sharp;
+                return MusicBand.kCSharp;
             }
             break;
         case 'd':
@@ -205,7 +204,7 @@ public static class MusicBandExtensions {
                 return MusicBand.kD;
             case "dSharp":
             case "DSharp":
-                return MusicBand.kD3Sharp;
+                return MusicBand.kDSharp;
             }
             break;
         case 'e':
@@ -279,7 +278,7 @@ public static class MusicBandExtensions {
                 return MusicBand.kF;
             case "fSharp":
             case "FSharp":
-                return MusicBand.kF3Sharp;
+                return MusicBand.kFSharp;
             }
             break;
         case 'g':
@@ -326,7 +325,7 @@ public static class MusicBandExtensions {
                 return MusicBand.kG;
             case "gSharp":
             case "GSharp":
-                return MusicBand.kG3Sharp;
+                return MusicBand.kGSharp;
             }
             break;
         }

@@ -129,10 +129,9 @@ public class MusicTestBands2D : MonoBehaviour {
 	void Update () {
 		if (analyzer.bandValues == null) return;
 		float beat = metronome.timePerBeat;
-		// The step assumes a fixed 60 fps frame, not Time.deltaTime, so one full cycle takes
-		// emissionPeriod beats only at that rate. With 0.5 s per beat and period 16, each frame
-		// adds 0.0167/8, about 0.0021.
-		tEmission += 0.0167f / (emissionPeriod * beat);
+		// One full cycle takes emissionPeriod beats. With 0.5 s per beat and period 16, a 60 fps
+		// frame adds 0.0167/8, about 0.0021.
+		tEmission += Time.deltaTime / (emissionPeriod * beat);
 		if (tEmission >= 1) tEmission -= 1f;
 		for (int x=0; x<6; x++) {
 			for (int y=0; y<6; y++) {

@@ -139,10 +139,10 @@ public class MusicTestBands2Dv2 : MonoBehaviour {
 	void Update () {
 		if (analyzer.bandValues == null) return;
 		float beat = metronome.timePerBeat;
-		tDisplace += 0.0167f / (displacePeriod * beat);
+		tDisplace += Time.deltaTime / (displacePeriod * beat);
 		// The test here is > where the emission wrap uses >=. Either way t stays near 0..1.
 		if (tDisplace > 1) tDisplace -= 1;
-		tEmission += 0.0167f / (emissionPeriod * beat);
+		tEmission += Time.deltaTime / (emissionPeriod * beat);
 		if (tEmission >= 1) tEmission -= 1f;
 		for (int x=0; x<6; x++) {
 			for (int y=0; y<6; y++) {

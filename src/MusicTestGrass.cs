@@ -45,7 +45,7 @@ public class MusicTestGrass : MonoBehaviour {
 			goingLeft = !goingLeft;
 			size = analyzer.BeatValue(band);
 		} 
-		if (goingLeft) {
+		{
 			// t is the fraction of the beat still remaining, so it falls toward 0 as the beat
 			// nears, easing the blade back to rest.
 			float t = metronome.timeTilBeat / metronome.timePerBeat;

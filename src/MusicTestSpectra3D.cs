@@ -57,7 +57,7 @@ public class MusicTestSpectra3D : MonoBehaviour {
 	void Update () {
 		if (analyzer.bandValues == null) return;
 		float beat = metronome.timePerBeat;
-		tEmission += 0.0167f / (emissionPeriod * beat);
+		tEmission += Time.deltaTime / (emissionPeriod * beat);
 		if (tEmission >= 1) tEmission -= 1f;
 		for (int i=0; i<cubes.Length; i++) {
 			// Maps cube index to a grid cell for the wave: 12 cubes per pair of columns,

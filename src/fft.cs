@@ -188,10 +188,10 @@ public class fft
         if (start + len > samples.Length) {
             throw new FFTException("Ring Buffering on the input Array not implemented yet, and not enough space in the array yet");
         }
-        // segment.Array is the whole underlying array, not the slice, so the transform still reads
-        // from index 0; start and len only pass the bounds check.
+        // The segment is copied out, so the transform reads from start.
         ArraySegment<float> segment = new ArraySegment<float>(samples, start, len);
-        float[] arr = segment.Array;
+        float[] arr = new float[segment.Count];
+        Array.Copy(segment.Array, segment.Offset, arr, 0, segment.Count);
         return mono4k(arr, rawSpectraMem, env);
     }
 	
@@ -315,10 +315,10 @@ public class fft
                                    "the array yet");
         }
 
-        // As in mono4k, segment.Array is the full array, so the transform reads from its
-        // beginning.
+        // As in mono4k, the segment is copied out, so the transform reads from frame start.
         ArraySegment<float> segment = new ArraySegment<float>(interleaved, 2*start, 2*len);
-        float[] arr = segment.Array;
+        float[] arr = new float[segment.Count];
+        Array.Copy(segment.Array, segment.Offset, arr, 0, segment.Count);
         return stereo4k(arr, rawSpectraMem, env);
     }
 

@@ -157,10 +157,8 @@ public class MusicAnalyzer : MonoBehaviour
 	/// Every active clip is queued with its gain into the shared buffer and mixed down to mono at
 	/// timeoffset. It returns false when nothing is playing, and then nothing is accumulated.
 	/// </summary>
-	bool ProcessMusicObject(MusicInterface music, double timeoffset)
+	bool ProcessMusicObject(MusicInterface music, double timeoffset, ref int hz)
 	{
-		// hz is only recorded here; the caller uses its own value.
-		int hz = 48000;
 		Metronome met = Metronome.Instance;
 		bool didProcess = false;
 
@@ -364,7 +362,7 @@ public class MusicAnalyzer : MonoBehaviour
 		// defaults
 		int hz = 44100;
 		Metronome met = Metronome.Instance;
-		bool didProcess = ProcessMusicObject(music, timeoffset);
+		bool didProcess = ProcessMusicObject(music, timeoffset, ref hz);
 		if (!didProcess)
 		{
 			iterating = false;

@@ -206,7 +206,7 @@ public class BeatVisualsTests : GameTest
         Assert.Empty(mErrors);
     }
 
-    // A blade sways left by maxRotation degrees on every other beat, stretched by how quiet its band was.
+    // A blade sways by maxRotation degrees, left and right on alternate beats, stretched by how quiet its band was.
     [Fact]
     public void GrassSwaysOnAlternateBeats()
     {
@@ -215,7 +215,7 @@ public class BeatVisualsTests : GameTest
         UnityEngine.Random.seed = 3;
         MusicTestGrass blade = new GameObject("blade").AddComponent<MusicTestGrass>();
         blade.band = MusicBand.kOctave5;
-        float angle = 0, stretch = 0;
+        float angle = 0, right = 0, stretch = 0;
         int beats = 0, sways = 0;
         Run(1.9, t =>
         {
@@ -223,9 +223,11 @@ public class BeatVisualsTests : GameTest
             float a = Mathf.Atan2(tip.y, tip.x) * Mathf.Rad2Deg;
             if (Metro.beat) { beats++; if (a < -40) sways++; }
             angle = Math.Min(angle, a);
+            right = Math.Max(right, a);
             stretch = Math.Max(stretch, blade.transform.localScale.y);
         });
         Assert.InRange(angle, -46f, -44f);
+        Assert.InRange(right, 44f, 46f);
         Assert.Equal(3, beats);
         Assert.InRange(sways, 1, 2);
         Assert.InRange(stretch, 1.48f, 1.53f);  // silent band: half again as tall

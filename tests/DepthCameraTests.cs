@@ -22,7 +22,7 @@ public class DepthCameraTests
 		Application.LogCallback onLog = (message, trace, type) => log.Add(message);
 		Application.logMessageReceived += onLog;
 		try {
-			new GameObject("blobs").AddComponent<BlobTrackingTest>();
+			BlobTrackingTest tracker = new GameObject("blobs").AddComponent<BlobTrackingTest>();
 			PlayerLoop.Frame();
 			Assert.Contains("Blob data initialized", log);
 
@@ -31,6 +31,13 @@ public class DepthCameraTests
 			log.Clear();
 			PlayerLoop.Frame();
 			Assert.Equal(new[] { "Hand 0: 6, 1", "Hand 1: 1, 3" }, log);
+
+			// enabled again after OnDisable released the blob output: it reads nothing, and nothing throws
+			tracker.enabled = false;
+			tracker.enabled = true;
+			log.Clear();
+			PlayerLoop.Frame();
+			Assert.Empty(log);
 		} finally {
 			Application.logMessageReceived -= onLog;
 			RealSenseHost.Disconnect();

@@ -208,13 +208,13 @@ public class MusicTests : GameTest
 
     static float Gain(SimpleBeatAnim a) { return a.GetComponent<Renderer>().material.GetFloat("_EmissionGain"); }
 
-    // A 440 Hz note (A5: octave band 5) in the intro's first second, a rest, and the note again from 4 s.
+    // A 440 Hz note (A5: octave band 5) in a 48 kHz intro's first second, a rest, and the note again from 4 s.
     [Fact]
     public void AnalyzerLightsTheNotesBandOnEachOnset()
     {
         Boot();
         ThreePartMusic memory = Play<ThreePartMusic>(() => Music.CueMemoryMusic(1, 1));
-        AudioClip clip = memory.intro;
+        AudioClip clip = memory.intro = AudioClip.Create("intro", (int)(memory.intro.length * 48000), 2, 48000, false);
         var data = new float[clip.samples * 2];
         for (int i = 0; i < clip.samples; i++)
         {
@@ -224,14 +224,17 @@ public class MusicTests : GameTest
         clip.SetData(data, 0);
         SimpleBeatAnim octave = Visual(MusicBand.kOctave5), note = Visual(MusicBand.kA5);
 
-        float restPeak = 0, onsetPeak = 0, notePeak = 0;
+        float restPeak = 0, onsetPeak = 0, notePeak = 0, below = 0, band = 0;
         while (Metronome.Instance.elapsedTime < 5)
         {
             PlayerLoop.Frame();
             double t = Metronome.Instance.elapsedTime;
             if (t > 1.6 && t < 3.9) restPeak = Math.Max(restPeak, Gain(octave));
             if (t >= 3.9) { onsetPeak = Math.Max(onsetPeak, Gain(octave)); notePeak = Math.Max(notePeak, Gain(note)); }
+            float[] v = MusicAnalyzer.Instance.bandValues;
+            if (t >= 3.9) { below = Math.Max(below, v[(int)MusicBand.kOctave4]); band = Math.Max(band, v[(int)MusicBand.kOctave5]); }
         }
+        Assert.True(band > below, "octave 5 " + band + ", octave 4 " + below);
         Assert.True(restPeak < 0.05f, "rest " + restPeak);
         Assert.True(onsetPeak > 0.9f, "onset " + onsetPeak);
         Assert.True(notePeak > 0.9f, "note " + notePeak);

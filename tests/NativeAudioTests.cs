@@ -87,6 +87,32 @@ public class NativeAudioTests
         }
     }
 
+    // The segment overloads transform the samples from their start: a tone only in the second half is found there.
+    [Fact]
+    public void SegmentOverloadsTransformTheirSegment()
+    {
+        float[] tone = Tone(4096, 300 * 44100.0 / 4096, 44100);
+        float[] mono = new float[8192], interleaved = new float[16384];
+        for (int i = 0; i < 4096; i++) mono[4096 + i] = interleaved[2 * (4096 + i)] = interleaved[2 * (4096 + i) + 1] = tone[i];
+        using (Envelope env = Envelope.CreateHamming4k())
+        {
+            RawSpectra raw = fft.mono4k(mono, 4096, 4096, null, env);
+            using (Spectra sp = Spectra.Create(raw)) Assert.Equal(300, PeakBin(sp.spectra));
+            raw.Dispose();
+            StereoSpectra st = StereoSpectra.Create(fft.stereo4k(interleaved, 4096, 4096, null, env));
+            Assert.Equal(300, PeakBin(st.left.spectra));
+            st.Dispose();
+        }
+    }
+
+    // A sharp named without an octave is the note across octaves, as a bare letter is.
+    [Fact]
+    public void SharpWithoutOctaveParsesAsTheGeneralNote()
+    {
+        Assert.Equal(MusicBand.kASharp, MusicBand.kInvalid.FromInputString("ASharp"));
+        Assert.Equal(MusicBand.kG3Sharp, MusicBand.kInvalid.FromInputString("g3Sharp"));
+    }
+
     // A steady tone fed to the beat tracker: from the second frame its mean is the tone's level, and nothing beats.
     [Fact]
     public void BeatTrackerMeanOfASteadyToneIsItsLevel()
