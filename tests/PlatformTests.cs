@@ -13,6 +13,7 @@ public class PlatformTests : IDisposable
     [DllImport("atrophy_steam")] static extern void NativeStub_PostKernelEvent(int e);
     [DllImport("atrophy_steam")] static extern int NativeStub_ConnectGamepad(int type);
     [DllImport("atrophy_steam")] static extern void NativeStub_DisconnectGamepad(int index);
+    [DllImport("atrophy_steam")] static extern void NativeStub_ChangeGamepadUser(int index);
     [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadButton(int index, int button, int value);
     [DllImport("atrophy_steam")] static extern void NativeStub_SetGamepadJoystick(int index, int stick, float x, float y);
 
@@ -55,7 +56,7 @@ public class PlatformTests : IDisposable
 
     void End()
     {
-        atrophy.Social.End(); // as GameManager.OnDestroy: Social, then Kernel; the host's Social.OnDestroy ends it again
+        atrophy.Social.End(); // as GameManager.OnDestroy: Social, then Kernel; the host's Social.OnDestroy must not end it again
         Kernel.End();
         mBegun = false;
         PlayerLoop.Frame();
@@ -181,6 +182,38 @@ public class PlatformTests : IDisposable
         finally { Gamepad.OnButtonDown -= onDown; }
         Assert.Equal(new[] { "True 8 268435456" }, downs);
         Assert.Equal(new Vector2(0.5f, -0.25f), pad.GetJoystickAt(1));
+    }
+
+    [Fact]
+    public void AUserChangeOnAPadReachesOnUserDidChange()
+    {
+        Begin();
+        int index = NativeStub_ConnectGamepad((int)Gamepad.Type.Dualshock4);
+        PlayerLoop.Frame();
+        Gamepad changed = null;
+        Action<Gamepad> onChange = g => changed = g;
+        Gamepad.OnUserDidChange += onChange;
+        NativeStub_ChangeGamepadUser(index);
+        PlayerLoop.Frame();
+        Gamepad.OnUserDidChange -= onChange;
+        Assert.Same(Gamepad.GetGamepadAt(index), changed);
+    }
+
+    [Fact]
+    public void SocialBegunAgainAfterItsEndRunsOneServiceComponent()
+    {
+        Begin();
+        atrophy.Social.End();
+        atrophy.Social.Begin(new SocialConfig());
+        PlayerLoop.Frame();
+        Assert.Same(atrophy.Social.Instance, Assert.Single(Kernel.GameObject.GetComponents<atrophy.Social>()));
+    }
+
+    [Fact]
+    public void AWrappedValueComparedWithNullIsUnequal()
+    {
+        WrappedType<int> one = (WrappedType<int>)1, none = null;
+        Assert.True(one != null && none == null && one == (WrappedType<int>)1 && none != one);
     }
 
     [Fact]

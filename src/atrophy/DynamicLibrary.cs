@@ -12,7 +12,7 @@ namespace atrophy
 	public class DynamicLibrary
 	{
 		#region WINDOWS_H
-		[DllImport("kernel32")]
+		[DllImport("kernel32", SetLastError = true)]
 		static extern IntPtr LoadLibrary(string name);
 		[DllImport("kernel32")]
 		static extern bool FreeLibrary(IntPtr handle);
@@ -131,7 +131,7 @@ namespace atrophy
 		{
 			handle = LoadLibrary (name);
 			if(handle == IntPtr.Zero)
-				Debug.LogError ("failed to load library " + name + ": " + GetLastError());
+				Debug.LogError ("failed to load library " + name + ": " + Marshal.GetLastWin32Error());
 		}
 
 		#endregion

@@ -347,13 +347,15 @@ namespace atrophy
 		}
 
 		// kept in fields so the garbage collector cannot reclaim them while native code holds them
-		static readonly NativeDecl.DeviceCallback sDidConnect = Native_OnDidConnect, sWillDisconnect = Native_OnWillDisconnect;
+		static readonly NativeDecl.DeviceCallback sDidConnect = Native_OnDidConnect, sWillDisconnect = Native_OnWillDisconnect,
+			sUserDidChange = Native_OnUserDidChange;
 		static readonly NativeDecl.ButtonCallback sButtonDown = Native_OnButtonDown, sButtonUp = Native_OnButtonUp;
 
 		static void ConfigureCallbacks()
 		{
 			NativeInput_SetOnGamepadDidConnect (sDidConnect);
 			NativeInput_SetOnGamepadWillDisconnect (sWillDisconnect);
+			NativeInput_SetOnGamepadDidChangeUser (sUserDidChange);
 			NativeInput_SetOnGamepadButtonDown (sButtonDown);
 			NativeInput_SetOnGamepadButtonUp (sButtonUp);
 		}

@@ -360,8 +360,10 @@ public class SaveFile
         // With no handler set, the lookup and the log are skipped entirely.
         if (OnLoad != null)
         {
-            // If the lookup returns null, file.name in the log line throws.
+            // A file the managed side does not know is dropped without raising the event.
             var file = GetSaveFileWithNativePtr(nativePtr);
+            if (file == null)
+                return;
             UnityEngine.Debug.Log("atrophy: finished loading file " + file.name);
             OnLoad(file);
         }
@@ -373,6 +375,8 @@ public class SaveFile
         if (OnLoadFailure != null)
         {
             var file = GetSaveFileWithNativePtr(nativePtr);
+            if (file == null)
+                return;
             UnityEngine.Debug.Log("atrophy: failed to load file " + file.name + ": " + error);
             OnLoadFailure(file, error);
         }
@@ -384,6 +388,8 @@ public class SaveFile
         if (OnSave != null)
         {
             var file = GetSaveFileWithNativePtr(nativePtr);
+            if (file == null)
+                return;
             UnityEngine.Debug.Log("atrophy: finished saving file " + file.name);
             OnSave(file);
         }
@@ -395,6 +401,8 @@ public class SaveFile
         if (OnSaveFailure != null)
         {
             var file = GetSaveFileWithNativePtr(nativePtr);
+            if (file == null)
+                return;
             UnityEngine.Debug.Log("atrophy: failed to save file " + file.name + ": " + error);
             OnSaveFailure(file, error);
         }

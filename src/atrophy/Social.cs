@@ -78,6 +78,7 @@ namespace atrophy
             if (--sRefCount == 0)
             {
                 Debug.Log("social: shutting down");
+                Destroy(sInstance);
                 sInstance = null;
 
                 NativeSocial_End();

@@ -407,8 +407,8 @@ public class User {
     /// </summary>
     public static void Begin() {
 
-        // The map must exist before the callbacks are registered, since a login callback indexes
-        // it.
+        // The map and the list must exist before the callbacks are registered, since a login
+        // callback fills them.
         sUserMap = new Dictionary<IntPtr, User>();
 
         // social plugin isn't actually exposed as a shared library, so we
@@ -416,12 +416,12 @@ public class User {
         // init
         InitPlugin();
 
-        // set the user callbacks
-        ConfigureCallbacks();
-
         // Sized to the native slot count so user.index can index it directly.
         Int32 maxUsers = NativeSocial_GetMaxUsers();
         sUsers = new User[maxUsers];
+
+        // set the user callbacks
+        ConfigureCallbacks();
     }
 
     /// <summary>
@@ -437,9 +437,10 @@ public class User {
     /// <returns>The user with native ptr.</returns>
     /// <param name="nativePtr">Native ptr.</param>
     public static User GetUserWithNativePtr( System.IntPtr nativePtr ) {
-        // Throws KeyNotFoundException for a pointer that is not logged in, unlike the callbacks,
-        // which check first.
-        return sUserMap[ nativePtr ];
+        // Null for a pointer that is not logged in.
+        User user;
+        sUserMap.TryGetValue( nativePtr, out user );
+        return user;
     }
 
     /// <summary>
@@ -500,7 +501,7 @@ public class User {
             // remove from our data
             sUsers[user.index] = null;
             // After this, save device callbacks for the pointer are ignored and
-            // GetUserWithNativePtr throws.
+            // GetUserWithNativePtr returns null.
             sUserMap.Remove(nativeUser);
         }
     }

@@ -36,19 +36,19 @@ public class WrappedType<T> : IEquatable<WrappedType<T>> {
 	}
 
 	public bool Equals( WrappedType<T> other ) {
-		return mValue.Equals( other.mValue );
+		return !ReferenceEquals( other, null ) && mValue.Equals( other.mValue );
 	}
 
 	/// <summary>
 	/// Compares the wrapped values, not the references, so two wrappers holding the same value are
-	/// equal.
+	/// equal; a null wrapper equals only null.
 	/// </summary>
 	public static bool operator == (WrappedType<T> x, WrappedType<T> y) {
-		return x.mValue.Equals( y.mValue );
+		return ReferenceEquals( x, null ) ? ReferenceEquals( y, null ) : x.Equals( y );
 	}
 
 	public static bool operator != (WrappedType<T> x, WrappedType<T> y) {
-		return !(x.mValue.Equals( y.mValue ));
+		return !(x == y);
 	}
 
 	/// <summary>

@@ -28,7 +28,7 @@ enum { kMaxPads = 4, kMaxButtons = 18, kSticks = 2, kMotors = 2 };
 static PtrCb sUserLogIn, sUserLogOut, sDeviceDidSelect, sDeviceFailed, sDidLoad, sDidSave;
 static ErrCb sFailedToLoad, sFailedToSave;
 static PtrCb sDidPost, sDidNotPost, sFailedToPost, sDidRetrieve, sFailedToRetrieve;
-static DevCb sPadConnect, sPadDisconnect;
+static DevCb sPadConnect, sPadDisconnect, sPadUserChange;
 static BtnCb sButtonDown, sButtonUp;
 static IntCb sKernelEvent;
 
@@ -388,7 +388,7 @@ static void GetNow(Link *l)
 
 /* ---- virtual gamepads ---- */
 typedef struct {
-	int type, connected, announced, numButtons;
+	int type, connected, announced, userChanged, numButtons;
 	unsigned char value[kMaxButtons], threshold[kMaxButtons], down[kMaxButtons];
 	uint32_t alias[kMaxButtons];
 	float stick[kSticks][2], deadzone[kSticks], motor[kMotors], emuCos[kSticks];
@@ -409,6 +409,7 @@ int NativeInput_GetNumConnectedGamepads(void)
 /* a new connect callback (Gamepad.Begin) hears of every pad already connected on the next update */
 void NativeInput_SetOnGamepadDidConnect(DevCb cb) { sPadConnect = cb; for (int i = 0; i < kMaxPads; ++i) sPads[i].announced = 0; }
 void NativeInput_SetOnGamepadWillDisconnect(DevCb cb) { sPadDisconnect = cb; }
+void NativeInput_SetOnGamepadDidChangeUser(DevCb cb) { sPadUserChange = cb; }
 void NativeInput_SetOnGamepadButtonDown(BtnCb cb) { sButtonDown = cb; }
 void NativeInput_SetOnGamepadButtonUp(BtnCb cb) { sButtonUp = cb; }
 int NativeGamepad_GetType(Pad *p) { return p->type; }
@@ -468,6 +469,7 @@ static void UpdatePads(void)
 		Pad *p = &sPads[i];
 		if (p->announced && !p->connected) { p->announced = 0; if (sPadDisconnect) sPadDisconnect(i, p); }
 		if (!p->announced && p->connected && sPadConnect) { p->announced = 1; sPadConnect(i, p); }
+		if (p->announced && p->userChanged) { p->userChanged = 0; if (sPadUserChange) sPadUserChange(i, p); }
 		for (int b = 0; p->announced && b < p->numButtons; ++b) {
 			int down = Pressed(p, b);
 			if (down == p->down[b]) continue;
@@ -570,6 +572,7 @@ int NativeStub_ConnectGamepad(int type)
 }
 
 void NativeStub_DisconnectGamepad(int index) { if (InRange(index, kMaxPads)) sPads[index].connected = 0; }
+void NativeStub_ChangeGamepadUser(int index) { if (InRange(index, kMaxPads)) sPads[index].userChanged = 1; }
 void NativeStub_SetGamepadButton(int index, int button, int value)
 {
 	if (InRange(index, kMaxPads) && InRange(button, kMaxButtons)) sPads[index].value[button] = (unsigned char)(value < 0 ? 0 : value > 255 ? 255 : value);
