@@ -33,7 +33,7 @@ public class AnimTrigger : FsmStateAction {
 		case MetronomeTiming.kWhenever:
 			// No subscription to undo here, since kWhenever is called directly from OnEnter and
 			// never from a Metronome event.
-			return;
+			break;
 		case MetronomeTiming.kMeasure:
 			Metronome.OnMeasure -= OnBeat;
 			break;
@@ -69,5 +69,14 @@ public class AnimTrigger : FsmStateAction {
 			Metronome.On16thBeat += OnBeat;
 			break;
 		}
+	}
+
+	public override void OnExit()
+	{
+		// A state left before its beat must not play or finish later.
+		Metronome.OnMeasure -= OnBeat;
+		Metronome.OnBeat -= OnBeat;
+		Metronome.On8thBeat -= OnBeat;
+		Metronome.On16thBeat -= OnBeat;
 	}
 }

@@ -105,8 +105,8 @@ public class CalibrationMenu : MonoBehaviour {
         // Hand y grows downward while viewport y grows upward, hence 1 - y.
         Vector3 handWorldPos = camera.ViewportToScreenPoint(new Vector3(handPos.x, 1f - handPos.y, camera.nearClipPlane));
         Bounds handBounds = handIcon.CalculateBounds();
-        Vector3 handIconWorldPos = camera.WorldToScreenPoint(handBounds.center);
-        float handIconRadius = handBounds.extents.magnitude;
+        Vector3 handIconWorldPos = camera.WorldToScreenPoint(handIcon.transform.TransformPoint(handBounds.center));
+        float handIconRadius = Vector2.Distance(handIconWorldPos, camera.WorldToScreenPoint(handIcon.transform.TransformPoint(handBounds.max)));
         float dist = Vector2.Distance(handIconWorldPos, handWorldPos);
 
         ushort depth = 0;

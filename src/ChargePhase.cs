@@ -31,7 +31,7 @@ public class ChargePhase : PhaseManager {
 			// entry.
 			if (memory.cameraPath != mCameraPathAnim)
 				memory.cameraPath.gameObject.SetActive(false);
-			if (memory.laserPath != mLaser.positionPath)
+			if (memory.laserPath.gameObject != mLaser.positionPath)
 				memory.laserPath.gameObject.SetActive(false);
 			if (memory.laser != mLaser)
 				memory.laser.gameObject.SetActive(false);

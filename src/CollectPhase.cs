@@ -432,7 +432,7 @@ public class CollectPhase : PhaseManager {
 		
 		
 		// achievements
-		CheckCollectionAchievements(molecule, frameDelta == 0);
+		CheckCollectionAchievements(molecule, timing == HudManager.TimingLabel.Perfect);
 	}
 	
 	/// <summary>

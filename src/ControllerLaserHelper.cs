@@ -70,9 +70,8 @@ public class ControllerLaserHelper
 
     public static Vector2 GetJoyPos(int joy_idx, bool lock_x) {
         var gp = InputManager.Instance.gamepad;
-        // Only indices above numJoysticks return zero; joy_idx equal to numJoysticks still reaches
-        // GetJoystickAt.
-        if (gp == null || joy_idx > gp.numJoysticks) {
+        // Indices from numJoysticks up return zero.
+        if (gp == null || joy_idx >= gp.numJoysticks) {
             return Vector2.zero;
         }
 

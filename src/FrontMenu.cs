@@ -201,7 +201,7 @@ public class FrontMenu : MonoBehaviour
 		{
 			SetState(State.MainActive);
 		}
-		else if (hasPassedStartSreen)
+		else if (hasPassedStartSreen || mState == State.WaitingForUser)
 		{
 			BindUser(null);
 		}

@@ -323,7 +323,7 @@ public class GameManager : MonoBehaviour
     void OnFatalMessageAcknowleged(bool result)
     {
         // A boot failure ends in the same quit path as a normal application exit.
-        OnApplicationQuit();
+        Application.Quit();
     }
 
     void Start()

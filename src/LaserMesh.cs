@@ -147,6 +147,19 @@ public class LaserMesh
         return (numControlPoints == 0);
     }
 
+    // Once every point has decayed to zero the tube draws nothing more.
+    public bool IsFaded()
+    {
+        for (int i = 0; i < maxCtrlPnts; ++i)
+        {
+            if (controlPoints[i].alpha > 0.0f)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
     private void DecayAlphas()
     {
         // Spreads the full fade from 1 to 0 across the whole buffer's lifetime, for example 0.1s

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// A main laser mesh plus a pool of child lasers. When the laser breaks, the detached meshes are
-/// kept in oldMeshes and still updated so their trail can finish.
+/// kept in oldMeshes and still updated so their trail can finish, then dropped once faded.
 /// </summary>
 public class LaserSwarm : GameBehavior {
     public Material parentLaserMaterial;
@@ -51,6 +51,7 @@ public class LaserSwarm : GameBehavior {
 		for (int i = 0, iend = oldMeshes.Count; i < iend; ++i) {
 			oldMeshes[i].Update();
 		}
+		oldMeshes.RemoveAll(m => m.IsFaded());
 	}
 	
 	protected void initMainLaser() {

@@ -87,7 +87,7 @@ public class MemTrackExit :MonoBehaviour
 		Gizmos.color = Color.blue;
 	
 		var a = cp.GetPathPosition(pathStart);
-		for (int i = 1; i < 100; i++)
+		for (int i = 1; i <= 100; i++)
 		{
 			// Samples 100 points across the window; for example pathStart 0.2 and pathEnd 0.6 step
 			// by 0.004.

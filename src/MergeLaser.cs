@@ -184,7 +184,7 @@ public class MergeLaser : GameBehavior {
 		float angle = Mathf.Atan2(delta.y, delta.x) + Mathf.PI + angleOffset;
 		
 		// line outwards from target
-		Vector2 push = repulsion * new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+		Vector2 push = Time.deltaTime * repulsion * new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
 		
 		planarOffsets[index] = MathUtil.Clamp(planarOffsets[index] + push, -Vector2.one, Vector2.one);
 	}

@@ -102,10 +102,8 @@ public class PlayerLaser : GameBehavior {
             // as such, we'll just chop the play area vertically in half and use the bottom half.
             float play_area_size = beatWindowMax.y - beatWindowMin.y;
             float half_vertical_size = play_area_size * 0.5f;
-            // Centres the halved range on zero, so a window of -1..1 becomes -0.5..0.5 whatever
-            // its original offset was.
-            beatWindowMax.y = half_vertical_size;
-            beatWindowMin.y = -half_vertical_size;
+            // Keeps the lower half, so a window of -1..1 becomes -1..0.
+            beatWindowMax.y = beatWindowMin.y + half_vertical_size;
         }
 
         // Beats spawn before lasers are created, and both happen before controllerLaserData.Init

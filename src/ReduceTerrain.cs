@@ -4,8 +4,8 @@ using UnityEngine.Rendering;
 public class ReduceTerrain : MonoBehaviour
 {
 	/// <summary>
-	/// Only modelQualityLevel 0 and 1 change detail settings; at 2 and above only shadows are
-	/// turned off.
+	/// Only modelQualityLevel 0 and 1 change detail settings and turn shadows off; at 2 and above
+	/// only shadows are turned on.
 	/// </summary>
 	void Awake ()
     {
@@ -17,9 +17,9 @@ public class ReduceTerrain : MonoBehaviour
 
         int qualityLevel = GameOptions.modelQualityLevel;
 
-        // Shadows are cast only below level 2, so they are switched off at the highest quality
+        // Shadows are cast only from level 2 up, so they are switched off at the lowest quality
         // levels.
-        terrain.castShadows = qualityLevel < 2;
+        terrain.castShadows = qualityLevel >= 2;
 
         if (qualityLevel == 0)
         {

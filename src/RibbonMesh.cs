@@ -155,15 +155,17 @@ public class RibbonMesh
         vertices.Add(mat.MultiplyPoint3x4(offsetR));
         verts[1] = vertices.Count - 1;
 
-        // MultiplyPoint3x4 applies translation as well, so this is the transformed point, not a
-        // pure direction.
-        Vector3 normalT = mat.MultiplyPoint3x4(normal);
+        // MultiplyVector leaves the translation out, so this stays a direction.
+        Vector3 normalT = mat.MultiplyVector(normal);
         normals.Add(normalT);
         normals.Add(normalT);
 
         uvs.Add(uv);
         uvs.Add(uv);
 
+        Color color = new Color(1.0f, 1.0f, 1.0f, alpha);
+        colors.Add(color);
+        colors.Add(color);
     }
 
 };

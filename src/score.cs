@@ -81,6 +81,7 @@ public class Score {
         // full progress are applied.
         Reset();
         value = mCheckpointScore;
+        percent = (float)value / Mathf.Max(1f, DesignData.GetTargetScore());
         progress = 1f;
         HudManager.Instance.SyncProgress();
     }

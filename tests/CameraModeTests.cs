@@ -333,8 +333,8 @@ public class CameraModeTests : GameTest
 		Assert.True(menu.calibrateGroup.gameObject.activeSelf);
 		Assert.Equal(500, GameOptions.depthButtonThresholdMM);
 
-		// only the hand over the hand icon is measured
-		Hold(3f, Depth(8, 6, 640), Hand(0.9f, 0.9f), Hand(0.5f, 0.5f));
+		// only the hand over the hand icon is measured (the second by its edge, 170 of 212 screen pixels out)
+		Hold(3f, Depth(9, 6, 640), Hand(0.9f, 0.9f), Hand(0.59f, 0.5f));
 		Assert.Contains("calibration depth = 655 (0 / 640)", mLog);
 		menu.Skip();
 		Assert.Equal(500, GameOptions.depthButtonThresholdMM);

@@ -205,6 +205,16 @@ public class FinalePhaseTests : GameTest
         Assert.Empty(mErrors);
     }
 
+    // Off target, a laser is pushed out by the resistance a second: from 0.5, by 0.5 a second, to 0.75 in half a second.
+    [Fact]
+    public void AnOffTargetLaserIsPushedOutAtTheResistancesPaceASecond()
+    {
+        MergeScene().GetComponent<MergeLaser>().resistance = AnimationCurve.EaseInOut(0f, 0.5f, 1f, 0.5f);
+        PlayerLoop.RunSeconds(0.5f);
+        float x = Object.FindObjectsOfType<LaserSwarm>().Max(s => s.position.x);
+        Assert.Equal(0.75f, x - Camera.main.transform.position.x, 2);
+    }
+
     [Fact]
     public void LasersLeftApartWhenThePhaseStopsMeanGameOver()
     {

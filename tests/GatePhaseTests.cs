@@ -54,6 +54,7 @@ public class GatePhaseTests : GameTest
         var laser = go.AddComponent<T>();
         laser.positionPath = pathGo;
         laser.controllerLaserTemplate = template;
+        laser.beatWindowMax.y = 3f; // a gamepad plays in the lower half, -1..1
         go.SetActive(true);
         pathGo.SetActive(true);
         prefab.SetActive(false); // a prefab is no scene object
@@ -132,6 +133,32 @@ public class GatePhaseTests : GameTest
         Assert.Contains("AssemblyPhase.StopPhase", mLog);
         Assert.Null(GameManager.Instance.phaseManager);
         Assert.Empty(mErrors);
+    }
+
+    // Another memory's entry that shares the active memory's laser path leaves it running; its own laser goes.
+    [Fact]
+    public void AnotherMemorysEntryKeepsThePathItSharesWithTheActiveOne()
+    {
+        var laser = Memory<ChargeLaser>(3f, new Vector3[0], typeof(Wall));
+        var other = Memory<ChargeLaser>(3f, new Vector3[0], typeof(Wall));
+        var go = Inactive("ChargePhase");
+        var phase = go.AddComponent<ChargePhase>();
+        var anim = laser.GetPathAnimator();
+        phase.memories.Add(new ChargePhase.MemoryConfig { cameraPath = anim, laserPath = anim, laser = laser });
+        phase.memories.Add(new ChargePhase.MemoryConfig { memory = { memoryIndex = 1 }, cameraPath = anim, laserPath = anim, laser = other });
+        go.SetActive(true);
+        Assert.True(anim.gameObject.activeSelf);
+        Assert.False(other.gameObject.activeSelf);
+    }
+
+    // The stick up reaches the top of the lower half of the window (-1..3 here), at 1.
+    [Fact]
+    public void TheStickUpReachesTheTopOfTheWindowsLowerHalf()
+    {
+        AssemblyScene(4.5f);
+        NativeStub_SetGamepadJoystick(mPad, 0, 0f, 1f);
+        PlayerLoop.RunSeconds(2f);
+        Assert.Equal(1f, Object.FindObjectsOfType<LaserSwarm>().Max(s => s.position.y), 1);
     }
 
     [Fact]

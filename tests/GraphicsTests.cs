@@ -173,9 +173,9 @@ public class GraphicsTests : GameTest
 
     // The terrain's reflection probes, detail distance and density.
     [Theory]
-    [InlineData(0, "Off 16 0.2")]
-    [InlineData(1, "Simple 40 0.6")]
-    [InlineData(3, "BlendProbes 80 1")]
+    [InlineData(0, "Off 16 0.2 False")]
+    [InlineData(1, "Simple 40 0.6 False")]
+    [InlineData(3, "BlendProbes 80 1 True")]
     public void LowerModelQualityCutsTerrainDetail(int level, string expected)
     {
         GameOptions.modelQualityLevel = level;
@@ -184,7 +184,7 @@ public class GraphicsTests : GameTest
         Terrain t = go.AddComponent<Terrain>();
         go.AddComponent<ReduceTerrain>();
         go.SetActive(true);
-        Assert.Equal(expected, string.Join(" ", t.reflectionProbeUsage, t.detailObjectDistance, t.detailObjectDensity));
+        Assert.Equal(expected, string.Join(" ", t.reflectionProbeUsage, t.detailObjectDistance, t.detailObjectDensity, t.castShadows));
     }
 
     // A deferred main camera holding the depth-image blur and the workaround, maybe a later camera like it; the

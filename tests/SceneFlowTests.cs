@@ -149,6 +149,27 @@ public class SceneFlowTests : GameTest
         Assert.Empty(mErrors);
     }
 
+    // Played at once, the trigger finishes its state; a state left before its measure plays nothing later.
+    [Fact]
+    public void AnAnimTriggerAtOnceMovesOnAndOneLeftBeforeItsMeasureStaysQuiet()
+    {
+        Boot();
+        var now = new GameObject("Now");
+        var nowAnim = Anim(now, "flash");
+        var fsmNow = Fsm(now, new AnimTrigger { animName = "flash" });
+        var later = new GameObject("Later");
+        var laterAnim = Anim(later, "flash");
+        var fsmLater = Fsm(later, new AnimTrigger { timing = MetronomeTiming.kMeasure, animName = "flash" });
+        fsmLater.States[0].Transitions.Add(new FsmTransition { EventName = "LEAVE", ToState = "Done" });
+        PlayerLoop.Frames(2);
+        Assert.True(nowAnim.IsPlaying("flash"));
+        Assert.Equal("Done", fsmNow.ActiveStateName);
+        fsmLater.Event("LEAVE");
+        PlayerLoop.RunSeconds(2.5f);
+        Assert.False(laterAnim.isPlaying);
+        Assert.Empty(mErrors);
+    }
+
     [Fact]
     public void APlaySFXStatePlaysItsSoundAndMovesOn()
     {

@@ -271,7 +271,7 @@ namespace FingerLasers
 		float update_joystick(int joy_idx)
 		{
 			atrophy.Gamepad gpad = InputManager.Instance.gamepad;
-			if(gpad != null && joy_idx <= gpad.numJoysticks)
+			if(gpad != null && joy_idx < gpad.numJoysticks)
 			{
 				Vector2 new_left_stick = gpad.GetJoystickAt(joy_idx);
 				float delta_magnitude = 0;
