@@ -9,7 +9,7 @@ internal class RandomAnimateSpriteSheet : MonoBehaviour {
 
     private void Start () {
         // The copy keeps scale and offset changes on this renderer only.
-        materialCopy = new Material(GetComponent<Renderer>().sharedMaterial);
+        materialCopy = new Material(GetComponent<Renderer>().material);
         GetComponent<Renderer>().material = materialCopy;
         var size = new Vector2(1f / Columns, 1f / Rows);
         GetComponent<Renderer>().material.SetTextureScale("_MainTex", size);
@@ -22,10 +22,6 @@ internal class RandomAnimateSpriteSheet : MonoBehaviour {
 
     private void OnDisable () {
         StopAllCoroutines();
-    }
-
-    private void OnDestroy () {
-        Destroy(materialCopy);
     }
 
     private System.Collections.IEnumerator UpdateTiling () {

@@ -151,6 +151,24 @@ public class GatePhaseTests : GameTest
         Assert.False(other.gameObject.activeSelf);
     }
 
+    // Each break keeps the laser's trail to fade out (7 s: 100 points of 0.07 s), then lets it go.
+    [Fact]
+    public void ABrokenLasersTrailsAreDroppedOnceFaded()
+    {
+        var swarm = Memory<ChargeLaser>(3f, new Vector3[0], typeof(Wall)).controllerLaserTemplate;
+        for (int i = 0; i < 3; ++i)
+        {
+            swarm.updateLaserHeadPosition(Quaternion.identity, Vector3.forward);
+            swarm.removeLaser();
+            swarm.restoreLaser();
+        }
+        var old = (System.Collections.IList)typeof(LaserSwarm).GetField("oldMeshes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(swarm);
+        PlayerLoop.RunSeconds(1f);
+        Assert.Equal(3, old.Count);
+        PlayerLoop.RunSeconds(6.5f);
+        Assert.Empty(old);
+    }
+
     // The stick up reaches the top of the lower half of the window (-1..3 here), at 1.
     [Fact]
     public void TheStickUpReachesTheTopOfTheWindowsLowerHalf()
