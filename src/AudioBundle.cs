@@ -64,11 +64,13 @@ public class AudioBundle : MonoBehaviour
 					else
 					{
 						Debug.LogError("Audio Bundler Object: Failed to find Audio Common component");	
+						root.Unload(true);
 					}
 				}
 				else
 				{
 					Debug.LogError("Audio Bundler Object: Failed to find Audio Common object");	
+					root.Unload(true);
 				}
 			}
 			else

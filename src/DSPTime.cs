@@ -17,6 +17,7 @@ public class DSPTime {
 		mPrevious = AudioSettings.dspTime;
 		mCurrent = mPrevious;
 		mStart = mPrevious;
+		mSubDeltaTime = mPrevious;
 	}
 
 	/// <summary>
@@ -38,8 +39,9 @@ public class DSPTime {
 	}
 
 	public void Recalibrate(double estimated = 0) {
-		mCurrent = AudioSettings.dspTime;
-		mPrevious = mCurrent - estimated;
+		// Update moves current to previous, so the estimate is taken off current.
+		mCurrent = AudioSettings.dspTime - estimated;
+		mPrevious = mCurrent;
 	}
 
 	public void Pause() {

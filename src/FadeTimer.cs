@@ -33,7 +33,7 @@ public class FadeTimer {
 	// Equal-power fade out
 	public float fade {
 		get {
-			float progress = mValue / mDuration;
+			float progress = mDuration != 0f ? mValue / mDuration : 1f;
 			float quarterTurn = Mathf.PI / 2f;
 			return Mathf.Cos(progress * quarterTurn);
 		}
@@ -42,7 +42,7 @@ public class FadeTimer {
 	// Equal-power fade in
 	public float gain {
 		get {
-			float progress = 1f - mValue / mDuration;
+			float progress = mDuration != 0f ? 1f - mValue / mDuration : 0f;
 			float quarterTurn = Mathf.PI / 2f;
 			return Mathf.Cos(progress * quarterTurn);
 		}

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Plays menu sound effects through one copy of the template source that persists across scenes.
+/// Plays menu sound effects through one copy of the template source that persists across scenes
+/// and is destroyed with the manager.
 /// </summary>
 public class GUISFXManager : MonoBehaviour {
 	
@@ -99,6 +100,11 @@ public class GUISFXManager : MonoBehaviour {
 	}
 	
 	void OnDestroy () {
-		sInstance = null;
+		// A newer manager that already replaced this one stays the instance.
+		if ( sInstance == this )
+			sInstance = null;
+		// The persistent copy goes with its manager.
+		if ( guiSFXSrc != null )
+			Destroy ( guiSFXSrc.gameObject );
 	}
 }

@@ -297,6 +297,10 @@ public class MenuMusic : MonoBehaviour, MusicInterface {
 	
 	public void SetMenuMusicState (MenuMusicState newState) {
 		
+		// The track already chosen plays on.
+		if ( newState == currState )
+			return;
+		
 		// A track still fading out from the previous switch is paused so at most two tracks are
 		// audible.
 		AudioSource previousSrc = previousSource ();

@@ -559,14 +559,16 @@ public class MusicManager : MonoBehaviour
 		}
 
 		if (former != null) {
-			former.iface.KillMusic();
+			if (former.iface != null)
+				former.iface.KillMusic();
 			former.Unload(false);
 			former = null;
 		}
 
 		if (current != null) {
 			former = current;
-			former.iface.FinishMusic();
+			if (former.iface != null)
+				former.iface.FinishMusic();
 		}
 
 		current = cued;
@@ -745,6 +747,7 @@ public class MusicManager : MonoBehaviour
 	private void OnDestroy()
 	{
 		sInstance = null;
+		Metronome.On32ndBeat -= new Metronome.Callback(On16thBeat);
 		
 		if (former != null) {		
 			former.Unload(true);

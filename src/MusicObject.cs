@@ -40,8 +40,8 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 	/// </summary>
 	private FadeTimer macroFade = new FadeTimer(-1f);  // Fader used for level start and fini fades.
 	/// <summary>
-	/// 1 while fading in, -1 while fading out, 0 once the fade has finished and been handled in
-	/// UpdateInternal.
+	/// 1 while fading in, -1 while fading out, 0 once a fade-in has finished and been handled in
+	/// UpdateInternal; a finished fade-out stays -1, so the sources stay silent.
 	/// </summary>
 	private int macroDir;			  // The direction of the macrofade - we can be both, starting to fade, and starting to end.
 	private bool awakened;
@@ -583,7 +583,9 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 			if(!_active && macroDir < 0) {
 				done = true;
 			}
-			macroDir = 0;
+			else {
+				macroDir = 0;
+			}
 		}
 		
 		if (paused)
@@ -680,13 +682,19 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 						AddPlayingSource(src);
 						// with a source that is playing, we stop iterating currently
 					}
+					else if(basicMatrix[wide].activeIndex != high)
+					{
+						// Still playing from an earlier row, faded out: it fades back in as the active row.
+						fader.start(fadeTime);
+						basicMatrix[wide].activeIndex = high;
+					}
 					// The first cell with a source ends the search whether or not it was already
-					// playing; activeIndex changes only when a new clip is started.
+					// playing.
 					break;
 				}
 				else if(clip != null) break;
 			}
-			for(; high >= 0; high--)
+			for(high--; high >= 0; high--)
 			{
 				AudioSource src = basicMatrix[wide][high].src;
 				AudioClip clip = basicMatrix[wide][high].clip;
@@ -747,11 +755,16 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 							AddPlayingSource(src);
 							// with a source that is playing, we stop iterating currently
 						}
+						else if(additiveMatrix[high].activeIndex != wide)
+						{
+							fader.start(fadeTime);
+							additiveMatrix[high].activeIndex = wide;
+						}
 						break;
 					}
 					else if(clip != null) break;
 				}
-				for(; wide >= 0; wide--)
+				for(wide--; wide >= 0; wide--)
 				{
 					AudioSource src = additiveMatrix[high][wide].src;
 					AudioClip clip = additiveMatrix[high][wide].clip;

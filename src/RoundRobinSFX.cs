@@ -55,7 +55,7 @@ public class RoundRobinSFX
 			currentIndex = 0;
 		} else {
 			// Random mode starts on a random clip index in [0, Length).
-			currentIndex = (int) (UnityEngine.Random.value*clips.Length);
+			currentIndex = UnityEngine.Random.Range(0, clips.Length);
 		}
 
 		sfxman = SFXManager.Instance;
@@ -101,7 +101,7 @@ public class RoundRobinSFX
         	clip = clips[currentIndex];
         	// Picks from Length-1 slots and skips past the current index, so the same clip never
         	// plays twice in a row; with 3 clips and current 1, a roll of 1 becomes 2.
-        	int index = (int)(UnityEngine.Random.value * (clips.Length-1));
+        	int index = UnityEngine.Random.Range(0, clips.Length-1);
         	if (index >= currentIndex)
         		index++;
         	
@@ -114,12 +114,11 @@ public class RoundRobinSFX
     // go through entire array once, shuffling as we go then reset the index to 0
     private void Shuffle()
     {
-    	// Fisher–Yates shuffle: every order is equally likely, as long as Random.value stays below
-    	// 1.
+    	// Fisher–Yates shuffle: every order is equally likely.
     	for ( int tail = 0; tail < shuffler.Length -1; tail++)
     	{
     		// pick a random index from the unchosen array
-    		int randOffset = (int)(UnityEngine.Random.value * (shuffler.Length - tail));
+    		int randOffset = UnityEngine.Random.Range(0, shuffler.Length - tail);
     		// and swap it with the last unchosen index
     		int swap = shuffler[tail + randOffset];
     		shuffler[tail + randOffset] = shuffler[tail];

@@ -267,9 +267,9 @@ public class SFXManager : MonoBehaviour
   }
 
   /// <summary>
-  /// Loads entry index for the current choice. Returns false when index is past the array or the
-  /// entry has no file for this choice. That ends the chain at this entry, and later entries are
-  /// not loaded.
+  /// Loads entry index for the current choice. Returns false when index is past the array, the
+  /// entry has no file for this choice or its file can't be opened. That ends the chain at this
+  /// entry, and later entries are not loaded.
   /// </summary>
   bool StartLoadingAt(int index)
   {
@@ -306,7 +306,17 @@ public class SFXManager : MonoBehaviour
     {
       // The whole file is read in the background. UpdateLoading polls IsCompleted and then builds
       // the bundle from the buffer.
-      mLoadingFile = new FileStream(file, FileMode.Open);
+      // Opened for reading only: the streaming assets folder is read-only. A file that can't be
+      // opened ends the chain here, like an entry with no file.
+      try
+      {
+        mLoadingFile = new FileStream(file, FileMode.Open, FileAccess.Read);
+      }
+      catch (Exception e)
+      {
+        Debug.LogError("SfxManager: can't open " + file + ": " + e.Message);
+        return false;
+      }
       mLoadingData = new byte[mLoadingFile.Length];
       mLoadingResult = mLoadingFile.BeginRead(mLoadingData, 0, (int)mLoadingFile.Length, FinishedReadingFile, this);
       return mLoadingResult != null;

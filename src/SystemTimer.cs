@@ -103,7 +103,8 @@ public class SystemTimer
             return;
         }
 
-        // shift last time forward by the paused duration
+        // shift start and last time forward by the paused duration
+        mStartTime += systemTime - mPauseTime;
         mLastTime += systemTime - mPauseTime;
 
         mPaused = false;

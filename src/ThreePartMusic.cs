@@ -97,14 +97,14 @@ public class ThreePartMusic : MonoBehaviour, MusicInterface
       if (srcs[0].isPlaying)
       {
         float oldVolume0 = srcs[0].volume;
-        float prevFade0 = oldVolume0 / maxVolume;
+        float prevFade0 = maxVolume > 0f ? oldVolume0 / maxVolume : 1f;
         srcs[0].volume = prevFade0 * volume;
       }
 
       if (srcs[1].isPlaying)
       {
         float oldVolume1 = srcs[1].volume;
-        float prevFade1 = oldVolume1 / maxVolume;
+        float prevFade1 = maxVolume > 0f ? oldVolume1 / maxVolume : 1f;
         srcs[1].volume = prevFade1 * volume;
       }
 
@@ -236,9 +236,17 @@ public class ThreePartMusic : MonoBehaviour, MusicInterface
   {
     maxVolume = baseVolume * musicman.musicVolume;
 
-    // Only logs. Playback restarts from the intro anyway.
+    // Only logs. Playback restarts from the intro anyway, on the sources as Awake cued them.
     if (state != ThreePartMusicState.kInit && state != ThreePartMusicState.kDone)
       Debug.LogError("ThreePartMusic: trying to play music when already playing");
+    AudioExtensions.Cue(srcs[0], intro);
+    AudioExtensions.Cue(srcs[1], loop);
+    srcs[0].loop = false;
+    srcs[1].loop = false;
+    transitioning = false;
+    breakLoop = false;
+    loopCount = 0;
+    thisLoopTime = 0;
     srcs[0].volume = maxVolume;
     srcs[0].Play();
     Debug.Log("ThreePartMusic.Play() - clip \"" + srcs[0].clip.name + "\" is playing");

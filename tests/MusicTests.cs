@@ -34,6 +34,10 @@ public class MusicTests : GameTest
         PlayerLoop.RunSeconds(1.5f);                       // 120/120 s fade-in
         float full = 0.8f * Music.musicVolume;
         Assert.Equal(full, two.volume, 3);
+        menu.SetMenuMusicState(MenuMusicState.kLevel2);    // the track playing: it plays on
+        PlayerLoop.RunSeconds(1.5f);
+        Assert.True(two.isPlaying);
+        Assert.Equal(full, two.volume, 3);
 
         menu.SetMenuMusicState(MenuMusicState.kLevel3);    // cross-fade over 120/128 s
         AudioSource three = menu.source();
@@ -149,6 +153,54 @@ public class MusicTests : GameTest
         Assert.Equal(memory.volume, playing.First().volume, 2);
         PlayerLoop.RunSeconds(4.5f);
         Assert.True(memory.isDone());
+
+        memory.StartMusic();                               // played again: intro, then the loop until broken
+        Assert.True(SourceOf(memory.intro).isPlaying);
+        PlayerLoop.RunSeconds(26f);
+        Assert.Equal(ThreePartMusicState.kLoop, memory.state);
+        Assert.Equal(memory.volume, SourceOf(memory.loop).volume, 3);
+    }
+
+    // Rows change on the beat and join in step with the track, after a pause too; a row faded out comes
+    // back when the row is declined to it; the track stays silent once its finish fade is done.
+    [Fact]
+    public void LevelMusicRowsJoinInStepComeBackAndFinishSilent()
+    {
+        Boot();
+        MusicObject level = Play<MusicObject>(() => Music.CueMainTrackMusic(1));
+        AudioSource row0 = SourceOf(level.getActiveBasicClip(0));
+        PlayerLoop.RunSeconds(2f);
+        Music.gameObject.BroadcastMessage("OnPause");
+        PlayerLoop.RunSeconds(3f);
+        Music.gameObject.BroadcastMessage("OnUnpause");
+        Music.AdvanceRow();
+        PlayerLoop.RunSeconds(1f);
+        AudioSource row1 = SourceOf(level.getActiveBasicClip(0));
+        Assert.NotSame(row0, row1);
+        Assert.Equal(row0.time, row1.time, 1);
+        float full = row1.volume;
+        Music.DeclineRow();
+        PlayerLoop.RunSeconds(1f);
+        Assert.Same(row0, SourceOf(level.getActiveBasicClip(0)));
+        Assert.Equal(full, row0.volume, 3);
+        Assert.Equal(0f, row1.volume, 3);
+        Music.FinishMusic();
+        PlayerLoop.RunSeconds(2f);
+        Assert.True(level.isDone() && row0.isPlaying);
+        Assert.Equal(0f, row0.volume, 3);
+        Assert.Empty(mErrors);
+    }
+
+    // A set with no music interface (here the calibration entry names an SFX bundle) gives way to the next.
+    [Fact]
+    public void ASetWithoutMusicGivesWayToTheNext()
+    {
+        Boot();
+        Music.calibrationMusicFile.bundle = "sfxlevel1.bundle";
+        Play<MusicInterface>(() => Music.CueMusic(MusicChoice.kCalibration));
+        MenuMusic menu = Play<MenuMusic>(() => Music.CueMenuMusic(1));
+        PlayerLoop.Frames(2);
+        Assert.True(menu.source().isPlaying && Music.former == null);
     }
 
     [Fact]
@@ -193,6 +245,13 @@ public class MusicTests : GameTest
         Music.musicVolume = 1f;
         PlayerLoop.Frame();
         Assert.Equal(half * 2, src.volume, 3);
+
+        ThreePartMusic memory = Play<ThreePartMusic>(() => Music.CueMemoryMusic(1, 1));
+        Music.musicVolume = 0f;
+        PlayerLoop.Frame();
+        Music.musicVolume = 0.5f;
+        PlayerLoop.Frame();
+        Assert.Equal(memory.volume, SourceOf(memory.intro).volume, 3);
     }
 
     static SimpleBeatAnim Visual(MusicBand band)
@@ -255,6 +314,30 @@ public class MusicTests : GameTest
         heard.Clear();
         for (int i = 0; i < 4; i++) { modal.PlayModal(1, false); heard.Add(src.clip.name); }
         Assert.Equal(new[] { "hit0", "hit1", "hit2", "hit0" }, heard);
+    }
+
+    // A menu sound manager woken after another takes over; each leaves no sound source behind it.
+    [Fact]
+    public void GUISFXManagersHandOverAndTakeTheirSourcesWithThem()
+    {
+        Boot();
+        int sources = UnityEngine.Object.FindObjectsOfType<AudioSource>().Length;
+        Func<GUISFXManager> wake = () =>
+        {
+            var go = new GameObject("menu sounds");
+            go.SetActive(false);
+            var gui = go.AddComponent<GUISFXManager>();
+            gui.templateGUISFXSource = GUISFXManager.Instance.templateGUISFXSource;
+            go.SetActive(true);
+            return gui;
+        };
+        GUISFXManager older = wake(), newer = wake();
+        UnityEngine.Object.Destroy(older.gameObject);
+        PlayerLoop.Frame();
+        Assert.Same(newer, GUISFXManager.Instance);
+        UnityEngine.Object.Destroy(newer.gameObject);
+        PlayerLoop.Frame();
+        Assert.Equal(sources, UnityEngine.Object.FindObjectsOfType<AudioSource>().Length);
     }
 
     // FX events fired on the second beat; the animation plays at the music's rate.
