@@ -161,11 +161,13 @@ public class MusicTests : GameTest
         Assert.Equal(memory.volume, SourceOf(memory.loop).volume, 3);
     }
 
-    // Rows change on the beat and join in step with the track, after a pause too; a row faded out comes
-    // back when the row is declined to it; the track stays silent once its finish fade is done.
+    // On a 144 Hz display: rows change on the beat and join in step with the track, after a pause too; a
+    // row faded out comes back when the row is declined to it, and plays on when chosen again; the track
+    // stays silent once its finish fade is done.
     [Fact]
     public void LevelMusicRowsJoinInStepComeBackAndFinishSilent()
     {
+        PlayerLoop.deltaTime = 1f / 144;
         Boot();
         MusicObject level = Play<MusicObject>(() => Music.CueMainTrackMusic(1));
         AudioSource row0 = SourceOf(level.getActiveBasicClip(0));
@@ -184,11 +186,44 @@ public class MusicTests : GameTest
         Assert.Same(row0, SourceOf(level.getActiveBasicClip(0)));
         Assert.Equal(full, row0.volume, 3);
         Assert.Equal(0f, row1.volume, 3);
+        Music.SetRow(0);
+        float least = full;
+        for (int i = 0; i < 144; i++) { PlayerLoop.Frame(); least = Math.Min(least, row0.volume); }
+        Assert.Equal(full, least, 3);
         Music.FinishMusic();
         PlayerLoop.RunSeconds(2f);
         Assert.True(level.isDone() && row0.isPlaying);
         Assert.Equal(0f, row0.volume, 3);
         Assert.Empty(mErrors);
+    }
+
+    // An unlocked additive layer follows the rows too: its faded-out row comes back when the row is declined.
+    [Fact]
+    public void AdditiveLayerRowComesBack()
+    {
+        Boot();
+        var template = new GameObject("source");
+        template.AddComponent<AudioSource>().loop = true;
+        var go = new GameObject("track");
+        go.SetActive(false);
+        MusicObject track = go.AddComponent<MusicObject>();
+        track.audioSourceTemplate = template;
+        track.numAdditive = 1;
+        Func<string, MusicEmitter> cell = n => new MusicEmitter { clip = AudioClip.Create(n, 441000, 2, 44100, false) };
+        track.basicMatrix = new MusicMatrix(new[] { new MusicChannel(new[] { cell("base0"), cell("base1") }) });
+        track.additiveMatrix = new MusicMatrix(new[] { new MusicChannel(new[] { cell("layer0"), cell("layer1") }) });
+        go.SetActive(true);
+        track.StartMusic();
+        track.unlockChannel(0);
+        PlayerLoop.RunSeconds(1f);
+        AudioSource layer0 = SourceOf(track.getActiveAdditiveClip(0));
+        track.advanceMusic();
+        PlayerLoop.RunSeconds(1f);
+        Assert.Equal("layer1", track.getActiveAdditiveClip(0).name);
+        track.declineMusic();
+        PlayerLoop.RunSeconds(1f);
+        Assert.Same(layer0, SourceOf(track.getActiveAdditiveClip(0)));
+        Assert.Equal(track.additiveMatrix[0][0].maxVolume, layer0.volume, 3);
     }
 
     // A set with no music interface (here the calibration entry names an SFX bundle) gives way to the next.
