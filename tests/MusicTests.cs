@@ -324,9 +324,13 @@ public class MusicTests : GameTest
             PlayerLoop.Frame();
             double t = Metronome.Instance.elapsedTime;
             if (t > 1.6 && t < 3.9) restPeak = Math.Max(restPeak, Gain(octave));
-            if (t >= 3.9) { onsetPeak = Math.Max(onsetPeak, Gain(octave)); notePeak = Math.Max(notePeak, Gain(note)); }
-            float[] v = MusicAnalyzer.Instance.bandValues;
-            if (t >= 3.9) { below = Math.Max(below, v[(int)MusicBand.kOctave4]); band = Math.Max(band, v[(int)MusicBand.kOctave5]); }
+            if (t >= 3.9)
+            {
+                onsetPeak = Math.Max(onsetPeak, Gain(octave));
+                notePeak = Math.Max(notePeak, Gain(note));
+                below = Math.Max(below, MusicAnalyzer.Instance.bandValues[(int)MusicBand.kOctave4]);
+                band = Math.Max(band, MusicAnalyzer.Instance.bandValues[(int)MusicBand.kOctave5]);
+            }
         }
         Assert.True(band > below, "octave 5 " + band + ", octave 4 " + below);
         Assert.True(restPeak < 0.05f, "rest " + restPeak);
