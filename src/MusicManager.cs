@@ -289,7 +289,7 @@ public class MusicManager : MonoBehaviour
 		if (analyzer != null && analyzer.enabled) {
 			musicAnalyzer = analyzer;
 			
-			Metronome.On32ndBeat += new Metronome.Callback(On16thBeat);
+			Metronome.On32ndBeat += new Metronome.Callback(On32ndBeat);
 			
 			Debug.Log("Music Manager: Found Music Analyzer!");
 		} else {
@@ -689,7 +689,7 @@ public class MusicManager : MonoBehaviour
 	/// compensates 0.1 s of latency. At 120 BPM, timePerBeat is 0.5, so with elapsedTime 10 the
 	/// timecode is 10 + 0.0625 - 0.1 = 9.9625.
 	/// </summary>
-	private void On16thBeat()
+	private void On32ndBeat()
 	{
 		if (musicAnalyzer != null && current != null) {			
 			Metronome metro = Metronome.Instance;
@@ -747,7 +747,7 @@ public class MusicManager : MonoBehaviour
 	private void OnDestroy()
 	{
 		sInstance = null;
-		Metronome.On32ndBeat -= new Metronome.Callback(On16thBeat);
+		Metronome.On32ndBeat -= new Metronome.Callback(On32ndBeat);
 		
 		if (former != null) {		
 			former.Unload(true);
