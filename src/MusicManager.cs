@@ -325,8 +325,7 @@ public class MusicManager : MonoBehaviour
 		string[] chunks = file.Split('/');
 		string file_with_ext = chunks[chunks.Length-1];
 		chunks = file_with_ext.Split ('.');
-		string item = chunks[0];
-		return item;
+		return chunks[0];
 	}
 
 	public MusicInterface getMusicObject() {

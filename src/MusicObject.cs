@@ -235,8 +235,7 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 		for (int i = sourcesToRemove.Count - 1; i >= 0; i--) {
 			playingSources.RemoveAt (sourcesToRemove [i]);
 		}
-		float dt = timer.Update();
-		return dt;
+		return timer.Update();
 	}
 
 	/// <summary>
@@ -896,7 +895,6 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 		set { 
 			numBasic = value;
 			if(basicMatrix.Length != numBasic) {
-				int end = basicMatrix.Length;
 				ResizeMatrix(ref basicMatrix, value, channelDepth);
 			}
 		}
@@ -907,7 +905,6 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 		set { 
 			numAdditive = value;
 			if(additiveMatrix.Length != numAdditive) {
-				int end = additiveMatrix.Length;
 				ResizeMatrix(ref additiveMatrix, value, channelDepth);
 			}
 		}

@@ -103,9 +103,8 @@ public class SFXManager : MonoBehaviour
       Debug.Log("SfxManager.Instantiate took " + instantiateTime + " sec");
       if (bundled != null)
       {
-        GameObject temp = bundled.gameObject;
         // The entry keeps this object so that the next StartLoading can destroy it.
-        bundleObject = temp;
+        bundleObject = bundled.gameObject;
         bundled.sfx.Awake();
         bundled.sfx.Start();
         GameObject.DontDestroyOnLoad(bundled);
