@@ -195,7 +195,7 @@ public class MenuMusic : MonoBehaviour, MusicInterface {
 		const float fps = 60f;
 		// The fade advances a fixed 1/60 s per update, not by real frame time, so its length in
 		// seconds depends on frame rate.
-		float deltaTime = (float) (1.0f/fps);
+		float deltaTime = 1.0f/fps;
 		
 		if (fading) {
 			timer.update (deltaTime);

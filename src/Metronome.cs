@@ -231,11 +231,11 @@ public class Metronome : MonoBehaviour
         mBeatsPerMeasure    = beatsPerMeasure;
         // One beat lasts 60/bpm seconds; at the default 110 bpm that is about 0.545 s, so a 4-beat
         // measure is about 2.18 s.
-        mTimePerBeat        = 60.0f / (float)mBeatsPerMinute;	       
-        mTimePerMeasure     = (float)mTimePerBeat * (float)mBeatsPerMeasure;
+        mTimePerBeat        = 60.0f / mBeatsPerMinute;	       
+        mTimePerMeasure     = mTimePerBeat * mBeatsPerMeasure;
         // A rhythm frame is a sixteenth of a beat, about 34 ms at 110 bpm; rhythmFrame counts
         // these since Initialize.
-        mTimePerRhythmFrame = (float)mTimePerBeat / 16.0f;
+        mTimePerRhythmFrame = mTimePerBeat / 16.0f;
         
         // Start the timer
         time.Start();
