@@ -84,10 +84,10 @@ public class MenuMusic : MonoBehaviour, MusicInterface {
 			Debug.LogError ( "MenuMusic.Awake() - current selected memory doesn't exist" );
 		}
 		
-		const float videoClipSecondsPerMinute = 120.0f;
+		const float twoBeatsAtOneBPM = 120.0f;
 		// 120 divided by BPM is two beats; at 110 BPM a fade takes about 1.09 seconds. A BPM of
 		// zero makes this infinite.
-		float fadeTime = videoClipSecondsPerMinute / beatsPerMinute;
+		float fadeTime = twoBeatsAtOneBPM / beatsPerMinute;
 		timer = new FadeTimer ();
 		timer.start( fadeTime );
 		fading = true;
@@ -311,9 +311,9 @@ public class MenuMusic : MonoBehaviour, MusicInterface {
 		currState = newState;
 		
 		// Start fade in of current track
-		const float defaultFadeDurationAsFractionOfMeasure = 120.0f/110.0f;
+		const float defaultFadeDuration = 120.0f/110.0f;
 		// Used as the fade length only when the new state has no track, as on kNone.
-		float fadeTime = defaultFadeDurationAsFractionOfMeasure;
+		float fadeTime = defaultFadeDuration;
 		AudioSource src = source ();
 		if (src != null) {
 			// The new track starts silent and its volume is raised by the fade in UpdateInternal.
@@ -321,8 +321,8 @@ public class MenuMusic : MonoBehaviour, MusicInterface {
 			src.Play ();
 			AddPlayingSource(src);
 			
-			const float videoClipSecondsPerMinute = 120.0f;
-			fadeTime = videoClipSecondsPerMinute / beatsPerMinute();
+			const float twoBeatsAtOneBPM = 120.0f;
+			fadeTime = twoBeatsAtOneBPM / beatsPerMinute();
 		}
 		
 		timer.start (fadeTime);

@@ -118,7 +118,7 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 
 	public void Awake() {
 		// I don't like how this is set up, really should be per clip
-		float nblt = 120.0f / mBeatsPerMinute;
+		float barLength = 120.0f / mBeatsPerMinute;
 		for (int k = 0; k < basicMatrix.Length; k++) {
 			basicMatrix[k].activeIndex = -1;
 			for (int d = 0; d < basicMatrix[k].Length; d++) {
@@ -134,7 +134,7 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 					// The template's volume becomes the cell's base level, which is later scaled
 					// by the manager's music volume.
 					basicMatrix[k][d].baseVolume = sor.volume;
-					basicMatrix[k][d].fade = new FadeTimer(nblt);
+					basicMatrix[k][d].fade = new FadeTimer(barLength);
 					AudioExtensions.Cue(sor, clip);
 				}
 				else {
@@ -156,7 +156,7 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 					additiveMatrix[k][d].src = sor;
 					additiveMatrix[k][d].obj = go;
 					additiveMatrix[k][d].baseVolume = sor.volume;
-					additiveMatrix[k][d].fade = new FadeTimer(nblt);
+					additiveMatrix[k][d].fade = new FadeTimer(barLength);
 					AudioExtensions.Cue(sor, clip);
 				}
 				else {
@@ -261,8 +261,8 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 		// Fade-in over 120 / BPM seconds; UpdateMatrices scales all sources by macroFade.gain
 		// until it rings.
 		macroDir = 1;
-		float nblt = 120.0f / mBeatsPerMinute;       // one beatmapper "BAR" in seconds
-		macroFade.start(nblt);
+		float barLength = 120.0f / mBeatsPerMinute;       // one beatmapper "BAR" in seconds
+		macroFade.start(barLength);
 	}
 	
 	/// <summary>
@@ -393,8 +393,8 @@ public class MusicObject : MonoBehaviour, MusicInterface {
 		if (_active == false) {return;}
 		_active = false;
 		macroDir = -1;
-		float nblt = 120.0f / mBeatsPerMinute;       // one beatmapper "BAR" in seconds
-		macroFade.start(nblt);
+		float barLength = 120.0f / mBeatsPerMinute;       // one beatmapper "BAR" in seconds
+		macroFade.start(barLength);
 	}
 	
 	/// <summary>
