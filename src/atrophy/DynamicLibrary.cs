@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices;
 
 namespace atrophy
 {
