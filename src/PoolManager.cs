@@ -200,8 +200,7 @@ public class PoolManager : MonoBehaviour
 
     GameObject InstantiateObject(GameObject prefab, Vector3 position, Quaternion rotation)
     {
-        var go = Instantiate(prefab, position, rotation) as GameObject;
-        return go;
+        return Instantiate(prefab, position, rotation) as GameObject;
     }
 
     GameObject ReuseObject(Pool pool, Vector3 position, Quaternion rotation)

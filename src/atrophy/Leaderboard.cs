@@ -517,8 +517,7 @@ public class Leaderboard
                                              User user,
                                              Score score)
         {
-            var t = new PostTransaction(nativePtr, lb, user, score);
-            return t;
+            return new PostTransaction(nativePtr, lb, user, score);
         }
 
         public static PostTransaction Find(IntPtr nativePtr)
@@ -565,8 +564,7 @@ public class Leaderboard
                                             Leaderboard lb,
                                             User user)
         {
-            var t = new GetTransaction(nativePtr, lb, user);
-            return t;
+            return new GetTransaction(nativePtr, lb, user);
         }
 
         public static GetTransaction Find(IntPtr nativePtr)
