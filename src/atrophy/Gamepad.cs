@@ -39,7 +39,7 @@ namespace atrophy
 		private class NativeDecl
 		{
 			[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-			public delegate void SetDeviceCallback(DeviceCallback AsyncCallback);
+			public delegate void SetDeviceCallback(DeviceCallback callback);
 
 			[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 			public delegate void SetButtonCallback(ButtonCallback callback);

@@ -94,7 +94,7 @@ public class SaveFile
     [DllImport("atrophy_steam",
                 EntryPoint="NativeSaveFile_SetDescription")]
     static extern void NativeSaveFile_SetDescription(IntPtr file,
-                                                     IntPtr title);
+                                                     IntPtr description);
 
     [DllImport("atrophy_steam",
                 EntryPoint="NativeSaveFile_GetIcon")]
