@@ -794,7 +794,7 @@ public class GameManager : MonoBehaviour
                 {
                     // Names take the form level-memory-difficulty in lower case. For example, i=1,
                     // j=2 on Hard gives "2-3-hard".
-                    string leaderboardName = (i + 1).ToString() + "-" + (j + 1).ToString() + "-" + ((Game.Difficulty)(d)).ToString().ToLower();
+                    string leaderboardName = (i + 1).ToString() + "-" + (j + 1).ToString() + "-" + d.ToString().ToLower();
                     config.leaderboards[index++] = (atrophy.LeaderboardKey)leaderboardName;
                 }
         }

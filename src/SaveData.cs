@@ -427,8 +427,6 @@ public class SaveData : ISerializable
                 // copy the stream to the save file
                 atrophy.SaveFile file = SaveAsync(mName, stream.GetBuffer());
 
-                int bytesWritten = stream.GetBuffer().Length;
-
                 stream.Close();
 
                 if (file != null)
@@ -502,7 +500,7 @@ public class SaveData : ISerializable
             return;
 
         // forget
-        if ((object)sCurrentSave == (object)this)
+        if (sCurrentSave == this)
         {
             sCurrentSave = null;
         }
