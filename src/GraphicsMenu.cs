@@ -169,8 +169,8 @@ public class GraphicsMenu : MonoBehaviour {
 	Resolution GetDefaultResolution () {
 		Resolution r = new Resolution();
 		if (windowedToggle.value) {
-			r.width = 1280;
-			r.height = 720;
+			r.width = GameOptions.kDefaultWindowWidth;
+			r.height = GameOptions.kDefaultWindowHeight;
 		} else {
 			r.width = GameOptions.GetDefaultFullscreenWidth();
 			r.height = GameOptions.GetDefaultFullscreenHeight();

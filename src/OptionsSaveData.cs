@@ -21,11 +21,11 @@ public class OptionsSaveData : ISerializable
         if (!GameOptions.usePlayerPrefs)
         {
             // game defaults
-            GameOptions.masterVolume = 1f;
-            GameOptions.musicVolume = 1f;
-            GameOptions.sfxVolume = 1f;
-            GameOptions.difficulty = Game.Difficulty.Normal;
-            GameOptions.vibration = true;
+            GameOptions.masterVolume = GameOptions.kDefaultMasterVolume;
+            GameOptions.musicVolume = GameOptions.kDefaultMusicVolume;
+            GameOptions.sfxVolume = GameOptions.kDefaultSfxVolume;
+            GameOptions.difficulty = GameOptions.kDefaultDifficulty;
+            GameOptions.vibration = GameOptions.kDefaultVibration;
         }
 	}
 
