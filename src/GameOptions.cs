@@ -39,7 +39,7 @@ public static class GameOptions
 	private const string kShadowQualityKey = "ShadowQuality";
 	private const string kParticleQualityKey = "ParticleQuality";
 	private const string kFsfxQualityKey = "FsfxQuality";
-	private const string kAntiAliasLevel = "AntialiasLevel";
+	private const string kAntiAliasLevelKey = "AntialiasLevel";
 
 	public const bool kDefaultVsync = true;
 	private const string kVsyncKey = "Vsync";
@@ -444,7 +444,7 @@ public static class GameOptions
 	public static int antiAliasLevel {
 		get {
 			int level;
-			return TryGetIntValue(kAntiAliasLevel , out level) ? level : GetDefaultAntiAliasLevel();
+			return TryGetIntValue(kAntiAliasLevelKey , out level) ? level : GetDefaultAntiAliasLevel();
 		}
 		set {
 			// The value is neither stored nor used here. Antialiasing is always forced to 0.
