@@ -174,14 +174,14 @@ public abstract class MainMenu : MonoBehaviour {
 	/// </summary>
 	void OnTransitionDone () {
 		HudManager.Instance.transition.OnDone -= OnTransitionDone;
-		int memIndex = GetSelectedLevelIndex();
+		int levelIndex = GetSelectedLevelIndex();
 		// Music and scene names are 1-based, e.g. level index 0 loads "mainTrack_01".
-		MusicManager.Instance.CueMainTrackMusic(memIndex + 1);
-		int subIndex = GetSelectedMemoryIndex();
-		GameManager.Instance.levelIndex = memIndex;
-		GameManager.Instance.memoryIndex = subIndex;
-		Debug.Log("loading into memory " + (memIndex+1) + "-" + (subIndex+1));
-		string levelName = "mainTrack_0" + (memIndex+1);
+		MusicManager.Instance.CueMainTrackMusic(levelIndex + 1);
+		int memoryIndex = GetSelectedMemoryIndex();
+		GameManager.Instance.levelIndex = levelIndex;
+		GameManager.Instance.memoryIndex = memoryIndex;
+		Debug.Log("loading into memory " + (levelIndex+1) + "-" + (memoryIndex+1));
+		string levelName = "mainTrack_0" + (levelIndex+1);
 		// With the camera, a first play with no completed memory goes to the hand tutorial unless
 		// skipped.
 		if (Game.isCamera && (SaveData.Current == null || !SaveData.Current.anyMemoriesCompleted) && !GameOptions.skipTutorial) {
