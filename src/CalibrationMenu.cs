@@ -103,11 +103,11 @@ public class CalibrationMenu : MonoBehaviour {
 
         Vector2 handPos = hand.pos;
         // Hand y grows downward while viewport y grows upward, hence 1 - y.
-        Vector3 handWorldPos = camera.ViewportToScreenPoint(new Vector3(handPos.x, 1f - handPos.y, camera.nearClipPlane));
+        Vector3 handScreenPos = camera.ViewportToScreenPoint(new Vector3(handPos.x, 1f - handPos.y, camera.nearClipPlane));
         Bounds handBounds = handIcon.CalculateBounds();
-        Vector3 handIconWorldPos = camera.WorldToScreenPoint(handIcon.transform.TransformPoint(handBounds.center));
-        float handIconRadius = Vector2.Distance(handIconWorldPos, camera.WorldToScreenPoint(handIcon.transform.TransformPoint(handBounds.max)));
-        float dist = Vector2.Distance(handIconWorldPos, handWorldPos);
+        Vector3 handIconScreenPos = camera.WorldToScreenPoint(handIcon.transform.TransformPoint(handBounds.center));
+        float handIconRadius = Vector2.Distance(handIconScreenPos, camera.WorldToScreenPoint(handIcon.transform.TransformPoint(handBounds.max)));
+        float dist = Vector2.Distance(handIconScreenPos, handScreenPos);
 
         ushort depth = 0;
         if (dist < handIconRadius) {
@@ -239,9 +239,8 @@ public class CalibrationMenu : MonoBehaviour {
         // Sorts a clone so the ring order in the window is left untouched.
         ushort[] sortedSamples = (ushort[])mSampleWindow.Clone();
         System.Array.Sort(sortedSamples);
-        ushort first = (ushort)sortedSamples[0];
-        ushort mid = (ushort)sortedSamples[sortedSamples.Length / 2];
-        ushort last = (ushort)sortedSamples[sortedSamples.Length - 1];
+        ushort first = sortedSamples[0];
+        ushort last = sortedSamples[sortedSamples.Length - 1];
 
         const int thresholdMM = 100;
 
