@@ -82,12 +82,11 @@ public class OptionsMenu : MonoBehaviour {
 		}
 		// Marks the first 3 levels and their first 4 memories complete for every difficulty.
 		foreach (Game.Difficulty d in Enum.GetValues(typeof(Game.Difficulty))) {
-			GameSaveData sd1 = SaveData.Current.GetGameData(d);
+			GameSaveData gameData = SaveData.Current.GetGameData(d);
 			for (int lev = 0; lev < 3; ++lev) {
-				LevelSaveData sd2 = sd1.levels[lev];
+				LevelSaveData levelData = gameData.levels[lev];
 				for (int mem = 0; mem < 4; ++mem) {
-					MemorySaveData sd3 = sd2.memories[mem];
-					sd3.completed = true;
+					levelData.memories[mem].completed = true;
 				}
 			}
 		}
