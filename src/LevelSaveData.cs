@@ -139,21 +139,21 @@ public class LevelSaveData : ISerializable
     {
         // Stops at the first dirty memory. The level's own flag is checked first, so a level is
         // dirty if it changed or any of its memories did.
-        get { bool kMemoryIsDirty = mDirty; for (int whichMemory=0; !kMemoryIsDirty && whichMemory<mMemories.Length; kMemoryIsDirty = mMemories[whichMemory].dirty, whichMemory++){} return kMemoryIsDirty; }
+        get { bool anyDirty = mDirty; for (int whichMemory=0; !anyDirty && whichMemory<mMemories.Length; anyDirty = mMemories[whichMemory].dirty, whichMemory++){} return anyDirty; }
     }
 
     public bool anyMemoriesCompleted
     {
         // The loop exits as soon as one memory is completed. With no memories completed, it
         // returns false.
-        get { bool kCompleted = false; for (int whichMemory = 0; !kCompleted && whichMemory < mMemories.Length; kCompleted = mMemories[whichMemory].completed, whichMemory++) { } return kCompleted; }
+        get { bool anyCompleted = false; for (int whichMemory = 0; !anyCompleted && whichMemory < mMemories.Length; anyCompleted = mMemories[whichMemory].completed, whichMemory++) { } return anyCompleted; }
     }
 
     public bool allMemoriesCompleted
     {
         // Starts true and stops at the first memory that is not completed. An empty array would
         // give true.
-        get { bool kCompleted = true; for (int whichMemory = 0; kCompleted && whichMemory < mMemories.Length; kCompleted = mMemories[whichMemory].completed, whichMemory++) { } return kCompleted; }
+        get { bool allCompleted = true; for (int whichMemory = 0; allCompleted && whichMemory < mMemories.Length; allCompleted = mMemories[whichMemory].completed, whichMemory++) { } return allCompleted; }
     }
 
     public int numMemoriesCompleted
