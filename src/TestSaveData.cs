@@ -58,8 +58,8 @@ public class TestSaveData : MonoBehaviour
         {
             LevelSaveData levelData = data.levels[i];
             float x = startx;
-            float y = 180;
-            GUILayout.BeginArea(new Rect(x, starty, 200, y));
+            float height = 180;
+            GUILayout.BeginArea(new Rect(x, starty, 200, height));
             GUILayout.Label("Level " + i + ":");
             ShowLevel(levelData);
             GUILayout.EndArea();
@@ -68,14 +68,14 @@ public class TestSaveData : MonoBehaviour
             x += 200;
             for (int j = 0; j < levelData.memories.Length; ++j)
             {
-                GUILayout.BeginArea(new Rect(x, starty, 200, y));
+                GUILayout.BeginArea(new Rect(x, starty, 200, height));
                 GUILayout.Label("Memory " + j + ":");
                 ShowMemory(levelData.memories[j]);
                 GUILayout.EndArea();
                 x += 200;
             }
 
-            starty += y + 20;
+            starty += height + 20;
         }
     }
 
