@@ -14,13 +14,11 @@ public class ToggleEventHandler : MonoBehaviour {
 	}
 
 	public void EnableObject(){
-		var go = this.gameObject;
-		go.SetActive(true);
+		gameObject.SetActive(true);
 	}
 
 	public void DisableObject(){
-		var go = this.gameObject;
-		go.SetActive(false);	
+		gameObject.SetActive(false);	
 	}
 
 	public void SetVisible(){
@@ -32,7 +30,6 @@ public class ToggleEventHandler : MonoBehaviour {
 	}
 
 	void ToggleVisibility(bool state){
-		var go = this.gameObject;
 		if(GetComponent<Renderer>() != null)
 			GetComponent<Renderer>().enabled = state;
 		// The true argument also reaches inactive children; the result includes this object's own
