@@ -54,12 +54,12 @@ public class MemTrackExit :MonoBehaviour
 	
 	public bool available{
 		get {
-			var a = GetComponent<CameraPathAnimator>();
+			var pathAnim = GetComponent<CameraPathAnimator>();
 			
-			var b = cameraExitPath.gameObject.GetComponent<CameraPathAnimator>();
+			var exitAnim = cameraExitPath.gameObject.GetComponent<CameraPathAnimator>();
 			// True only while this path plays inside the window between pathStart and pathEnd and
 			// the exit path is not already running.
-			return a.isPlaying && a.percentage >= pathStart && a.percentage <= pathEnd && !b.isPlaying; 
+			return pathAnim.isPlaying && pathAnim.percentage >= pathStart && pathAnim.percentage <= pathEnd && !exitAnim.isPlaying; 
 		}
 	}
 	
