@@ -33,13 +33,13 @@ public class GameSaveData : ISerializable
     {
         get 
         {
-            bool avail = false;
+            bool anyDirty = false;
             // Stops at the first dirty level.
-            for (int level = 0; !avail && level < mLevels.Length; ++level)
+            for (int level = 0; !anyDirty && level < mLevels.Length; ++level)
             {
-                avail = mLevels[level].dirty;
+                anyDirty = mLevels[level].dirty;
             }
-            return avail;
+            return anyDirty;
         }
     }
 
@@ -47,12 +47,12 @@ public class GameSaveData : ISerializable
     {
         get 
         {
-            bool avail = false;
-            for (int level = 0; !avail && level < mLevels.Length; ++level)
+            bool anyCompleted = false;
+            for (int level = 0; !anyCompleted && level < mLevels.Length; ++level)
             {
-                avail = mLevels[level].anyMemoriesCompleted;
+                anyCompleted = mLevels[level].anyMemoriesCompleted;
             }
-            return avail;
+            return anyCompleted;
         }
     }
     
@@ -61,12 +61,12 @@ public class GameSaveData : ISerializable
         get 
         {
             // Starts true and stops at the first level that is not complete.
-            bool avail = true;
-            for (int level = 0; avail && level < mLevels.Length; ++level)
+            bool allCompleted = true;
+            for (int level = 0; allCompleted && level < mLevels.Length; ++level)
             {
-                avail = mLevels[level].allMemoriesCompleted;
+                allCompleted = mLevels[level].allMemoriesCompleted;
             }
-            return avail;
+            return allCompleted;
         }
     }
     
