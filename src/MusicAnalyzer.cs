@@ -159,7 +159,6 @@ public class MusicAnalyzer : MonoBehaviour
 	/// </summary>
 	bool ProcessMusicObject(MusicInterface music, double timeoffset, ref int hz)
 	{
-		Metronome met = Metronome.Instance;
 		bool didProcess = false;
 
 		// -- get audio samples --
@@ -361,7 +360,6 @@ public class MusicAnalyzer : MonoBehaviour
 
 		// defaults
 		int hz = 44100;
-		Metronome met = Metronome.Instance;
 		bool didProcess = ProcessMusicObject(music, timeoffset, ref hz);
 		if (!didProcess)
 		{
@@ -474,12 +472,11 @@ public class MusicAnalyzer : MonoBehaviour
 			int inode = (int)trigger - (int)MusicBand.kMidrangeSpectra;
             float maxval = 0;
             float maxthresh = 1;
-            float argmax = -1;
 			// Each pitch class is checked across 7 octaves, 12 spectrum bins apart. The octave
 			// with the best value/threshold ratio wins.
-			for (int iType = 0; iType < 7; ++iType)
+			for (int iOctave = 0; iOctave < 7; ++iOctave)
 			{
-				int j = 12*iType + inode;
+				int j = 12*iOctave + inode;
 				float val = spectraValues[j];
                 float thresh = spectraThresholds[j];
                 if (thresh < 1)
@@ -488,7 +485,6 @@ public class MusicAnalyzer : MonoBehaviour
                 {
                     maxval = val;
                     maxthresh = thresh;
-                    argmax = iType;
                 }
 			}
 			value = maxval;
