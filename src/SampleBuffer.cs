@@ -41,7 +41,6 @@ public class SampleBuffer
 
             // decide how many samples to take from the clip,
             // based on its frequency and the current length
-            float seconds = ((float)len) / ((float)clip.frequency);
             double clipSec = clip.length;
 
             // calculate the time offset
@@ -110,15 +109,9 @@ public class SampleBuffer
 
             bool mono = clip.channels == 1;
 
-            // decide how many samples to take from the clip,
-            // based on its frequency and the current length
-            double clipSec = clip.length;
-
             // calculate the time offset
             int offsamp = (int)(timeoff * clip.frequency);
             offsamp %= clip.samples;
-
-            float seconds = ((float)len) / ((float)clip.frequency);
 
 			if (mono) {
 				float[] s = new float[len];
@@ -127,16 +120,16 @@ public class SampleBuffer
                 if (offsamp + len > clip.samples) {
                     // Split read: take the tail from offsamp to the end, then the remainder from
                     // the start. E.g. samples 1000, offsamp 900, len 256 gives 100 + 156.
-                    int firstpos = clip.samples - offsamp;
-                    float[] firstpart = new float[firstpos];
+                    int firstlen = clip.samples - offsamp;
+                    float[] firstpart = new float[firstlen];
                     clip.GetData(firstpart, offsamp);
 
-                    int firstneg = len - firstpos;
-                    float[] secondpos = new float[firstneg];
-                    clip.GetData(secondpos, 0);
+                    int secondlen = len - firstlen;
+                    float[] secondpart = new float[secondlen];
+                    clip.GetData(secondpart, 0);
 
                     firstpart.CopyTo(s, 0);
-                    secondpos.CopyTo(s, firstpos);
+                    secondpart.CopyTo(s, firstlen);
                 } else {
                     clip.GetData(s, offsamp);
                 }
@@ -151,16 +144,16 @@ public class SampleBuffer
 
 				// Need to check if we've gone over the end.
 				if (offsamp + len > clip.samples) {
-					int firstpos = 2 * (clip.samples - offsamp);
-					float[] firstpart = new float[firstpos];
+					int firstlen = 2 * (clip.samples - offsamp);
+					float[] firstpart = new float[firstlen];
 					clip.GetData(firstpart, offsamp);
 
-					int firstneg = 2 * len - firstpos;
-					float[] secondpos = new float[firstneg];
-					clip.GetData(secondpos, 0);
+					int secondlen = 2 * len - firstlen;
+					float[] secondpart = new float[secondlen];
+					clip.GetData(secondpart, 0);
 
 					firstpart.CopyTo(stereo, 0);
-					secondpos.CopyTo(stereo, firstpos);
+					secondpart.CopyTo(stereo, firstlen);
 				} else {
 					clip.GetData(stereo, offsamp);
 				}
