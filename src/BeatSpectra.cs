@@ -118,14 +118,12 @@ public class BeatSpectra : IDisposable
     /// </summary>
     public FloatArray SpectraHistory(int index)
     {
-        FloatArray fa = new FloatArray(BeatSpectra_BeatSpectraHistory(bt, index), BeatSpectra_NumSpectra(bt));
-        return fa;
+        return new FloatArray(BeatSpectra_BeatSpectraHistory(bt, index), BeatSpectra_NumSpectra(bt));
     }
 
     public FloatArray BandHistory(int index)
     {
-        FloatArray fa = new FloatArray(BeatSpectra_BeatBandHistory(bt, index), BeatSpectra_NumBands(bt));
-        return fa;
+        return new FloatArray(BeatSpectra_BeatBandHistory(bt, index), BeatSpectra_NumBands(bt));
     }
 
     /// <summary>

@@ -35,38 +35,32 @@ public struct Complex
 
   public static Complex operator +(Complex l, Complex r)
   {
-    Complex ret = Complex_Add(ref l, ref r);
-    return ret;
+    return Complex_Add(ref l, ref r);
   }
 
   public static Complex operator -(Complex l, Complex r)
   {
-    Complex ret = Complex_Sub(ref l, ref r);
-    return ret;
+    return Complex_Sub(ref l, ref r);
   }
 
   public static Complex operator *(Complex l, Complex r)
   {
-    Complex ret = Complex_Mul(ref l, ref r);
-    return ret;
+    return Complex_Mul(ref l, ref r);
   }
 
   public static Complex operator /(Complex l, Complex r)
   {
-    Complex ret = Complex_Div(ref l, ref r);
-    return ret;
+    return Complex_Div(ref l, ref r);
   }
 
   public static Complex operator -(Complex c)
   {
-    Complex ret = Complex_Neg(ref c);
-    return ret;
+    return Complex_Neg(ref c);
   }
 
   public static Complex operator *(Complex c, float s)
   {
-    Complex ret = Complex_Scale(ref c, s);
-    return ret;
+    return Complex_Scale(ref c, s);
   }
 
   /// <summary>
@@ -74,8 +68,7 @@ public struct Complex
   /// </summary>
   public static float operator +(Complex c)
   {
-    float ret = Complex_Mag(ref c);
-    return ret;
+    return Complex_Mag(ref c);
   }
 
   /// <summary>
@@ -83,8 +76,7 @@ public struct Complex
   /// </summary>
   public static Complex operator ~(Complex c)
   {
-    Complex ret = Complex_Conj(ref c);
-    return ret;
+    return Complex_Conj(ref c);
   }
 }
 
