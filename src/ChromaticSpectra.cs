@@ -14,7 +14,7 @@ public class ChromaticSpectra : IDisposable
     /// </summary>
     public static float time(int numSamples, int sampleRate)
     {
-        return (float)numSamples / (float)sampleRate;
+        return (float)numSamples / sampleRate;
     }
 
     [DllImport("native")]

@@ -245,9 +245,7 @@ public class fft
         if (env != null) {
             envelope = (IntPtr)env;
         }
-        // The spectrum is passed as RawSpectra before the IntPtr cast, so the native side sees a
-        // single spectrum buffer.
-        fft_stereo_2in1out(left, right, left.Length, (IntPtr)(RawSpectra)raw, envelope);
+        fft_stereo_2in1out(left, right, left.Length, (IntPtr)raw, envelope);
 
         return raw;
     }
@@ -265,7 +263,7 @@ public class fft
         if (env != null) {
             envelope = (IntPtr)env;
         }
-        fft_stereo_1in1out(interleaved, interleaved.Length/2, (IntPtr)(RawSpectra)raw, envelope);
+        fft_stereo_1in1out(interleaved, interleaved.Length/2, (IntPtr)raw, envelope);
 
         return raw;
     }
@@ -296,7 +294,7 @@ public class fft
         if (env != null) {
             envelope = (IntPtr)env;
         }
-        fft4k_stereo_2in1out(left, right, (IntPtr)(RawSpectra)raw, envelope);
+        fft4k_stereo_2in1out(left, right, (IntPtr)raw, envelope);
 
         return raw;
     }
@@ -338,7 +336,7 @@ public class fft
         if (env != null) {
             envelope = (IntPtr)env;
         }
-        fft4k_stereo_1in1out(interleaved, (IntPtr)(RawSpectra)raw, envelope);
+        fft4k_stereo_1in1out(interleaved, (IntPtr)raw, envelope);
 
         return raw;
     }
@@ -367,7 +365,7 @@ public class fft
         if (env != null) {
             envelope = (IntPtr)env;
         }
-        fft16k_stereo_2in1out(left, right, (IntPtr)(RawSpectra)raw, envelope);
+        fft16k_stereo_2in1out(left, right, (IntPtr)raw, envelope);
 
         return raw;
     }
@@ -384,7 +382,7 @@ public class fft
         if (env != null) {
             envelope = (IntPtr)env;
         }
-        fft16k_stereo_1in1out(interleaved, (IntPtr)(RawSpectra)raw, envelope);
+        fft16k_stereo_1in1out(interleaved, (IntPtr)raw, envelope);
 
         return raw;
     }
