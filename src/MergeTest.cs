@@ -89,15 +89,13 @@ public class MergeTest : MonoBehaviour
     }
 
     void drawTowardsTarget(int index, Vector2 targetPos, Vector2 delta, float attraction) {
-        Vector2 from_targ = delta;
-        if (from_targ.sqrMagnitude > 0.001f) {
-            var off = planarOffsets[index] + attraction*from_targ.normalized;
+        if (delta.sqrMagnitude > 0.001f) {
+            var off = planarOffsets[index] + attraction*delta.normalized;
 
-            var rem_norm = (targetPos - off);
-            var rem = rem_norm.normalized;
+            var rem = (targetPos - off).normalized;
             // A negative dot means this step would pass the target, so snap onto it rather than
             // overshoot.
-            var dp = Vector2.Dot(from_targ, rem);
+            var dp = Vector2.Dot(delta, rem);
             if (dp < 0f) {
                 off = targetPos;
             }
@@ -159,13 +157,13 @@ public class MergeTest : MonoBehaviour
     }
 
     void OnGUI() {
-        var delta = planarOffsets[1] - planarOffsets[0];
+        var delta = planarOffsets[kRight] - planarOffsets[kLeft];
         // Uses world position here while processConstraints uses the local one, so the readout
         // matches only when this transform is at the origin unrotated.
-        if (target != null) delta = new Vector2(target.position.x/window.x, target.position.y/window.y) - planarOffsets[0];
+        if (target != null) delta = new Vector2(target.position.x/window.x, target.position.y/window.y) - planarOffsets[kLeft];
         float r = resistance.Evaluate(delta.magnitude);
         float jitter = shakeIntensity.Evaluate(delta.magnitude);
         GUI.Label(new Rect(10, 10, 250, 20), "delta " + delta + " repulsion " + r);
-        GUI.Label(new Rect(10, 30, 200, 20), "timers " + timers[0] + " " + timers[1] + " shake " + jitter);
+        GUI.Label(new Rect(10, 30, 200, 20), "timers " + timers[kLeft] + " " + timers[kRight] + " shake " + jitter);
     }
 }
