@@ -131,8 +131,8 @@ public class BlobTrackingTest : MonoBehaviour
             {
                 // Right-to-left order makes index 0 the rightmost blob.
                 pxcmStatus status = mBlobData.QueryBlobByAccessOrder(i, PXCMBlobData.AccessOrderType.ACCESS_ORDER_RIGHT_TO_LEFT, out blobs[i]);
-                PXCMPoint3DF32 leftEx = blobs[i].QueryExtremityPoint(PXCMBlobData.ExtremityType.EXTREMITY_TOP_MOST);
-                Debug.Log("Hand " + i + ": " + leftEx.x + ", " + leftEx.y);
+                PXCMPoint3DF32 topMost = blobs[i].QueryExtremityPoint(PXCMBlobData.ExtremityType.EXTREMITY_TOP_MOST);
+                Debug.Log("Hand " + i + ": " + topMost.x + ", " + topMost.y);
             }
         }
     }

@@ -16,10 +16,10 @@ public class MusicTestSpectra : MonoBehaviour {
 	private MusicAnalyzer analyzer;
 	
 	void Start () {
-		int numBands = ChromaticSpectra.SpectrumCount();
-		spectraInstances = new GameObject[numBands];
-		xforms = new Transform[numBands];
-		heights = new float[numBands];
+		int numSpectra = ChromaticSpectra.SpectrumCount();
+		spectraInstances = new GameObject[numSpectra];
+		xforms = new Transform[numSpectra];
+		heights = new float[numSpectra];
 		for (int i=0; i<spectraInstances.Length; i++) {
 			spectraInstances[i] = Instantiate(templateInstance) as GameObject;
 			xforms[i] = spectraInstances[i].transform;

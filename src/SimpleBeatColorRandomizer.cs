@@ -22,12 +22,9 @@ public class SimpleBeatColorRandomizer : MonoBehaviour {
 		}
 		// Picks a random band once at start, so lights sharing a material still react differently.
 		sbl.timing = MetronomeTiming.kWhenever;
-		float X;
 		// Random.value can return exactly 1, giving 8, so cases 7 and 8 both map to highs; highs
 		// are twice as likely as any other band.
-		X = Random.value*8;
-		int Y = (int)X;
-		switch (Y){
+		switch ((int)(Random.value*8)){
 		case 0:
 			sbl.trigger = MusicBand.kBase;
 			break;
