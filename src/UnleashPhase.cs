@@ -46,7 +46,7 @@ public class UnleashPhase : PhaseManager {
 
     IEnumerator DelayedUnlockScoreAchievement() {
         // Delays the unlock by 11 seconds after the phase stops.
-        yield return new WaitForSeconds(11);
+        yield return new WaitForSeconds(kEndOfLevelAchievementDelay);
         Game.UnlockAchievement(Game.AchievementIndex.Unleash100k);
     }
 
@@ -80,8 +80,7 @@ public class UnleashPhase : PhaseManager {
 		// Pops a "+delta" only when the gain is large enough and enough time has passed, so small
 		// gains accumulate into one display.
 		if(delta >= minDisplayScore && lastDisplayTimer >= minDisplaySec) {
-			string sign = "+";
-			string display = sign + delta;
+			string display = "+" + delta;
 			HudManager.proxy.CreateNucleusScore(display, scoreLeftness);
 			lastDisplayScore = score.value;
 			lastDisplayTimer = 0f;
