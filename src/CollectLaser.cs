@@ -81,8 +81,8 @@ public class CollectLaser : PlayerLaser {
         regionSamples = new int[numRegions];
 
 
-        float regionWidth = 2f/(float)numRegionsHorz;
-        float regionHeight = 2f/(float)numRegionsVert;
+        float regionWidth = 2f/numRegionsHorz;
+        float regionHeight = 2f/numRegionsVert;
 
         for (int j = 0; j < numRegionsVert; j++) {
             // Regions tile viewport space from -1 to 1 in rows from the top down, so row 0 has the
@@ -682,7 +682,7 @@ public class CollectLaser : PlayerLaser {
             // The left laser idles offset to the left and the others to the right, with the
             // smoothed stick added on top.
             Vector2 targetPos = ((i == 0) ? -offset : offset) + smoothControllerInput[i];
-            Vector3 headOffset = (Vector3)GetPositionInBeatWindowSpace(targetPos);
+            Vector3 headOffset = GetPositionInBeatWindowSpace(targetPos);
             Vector3 targetSurfacePos = cachedTransform.position + camRot * headOffset;
             lasers[i].updateLaserHeadPosition(camRot, targetSurfacePos);
             lasers[i].trackPosition = targetPos;

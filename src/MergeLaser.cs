@@ -78,9 +78,9 @@ public class MergeLaser : GameBehavior {
 		cachedTransform.rotation = Camera.main.transform.rotation;
 		
 		lasers = new LaserSwarm[2];
-		lasers[0] = (LaserSwarm) Instantiate(leftLaserTemplate);
+		lasers[0] = Instantiate(leftLaserTemplate);
 		lasers[0].setParentColor(leftLaserColor);
-		lasers[1] = (LaserSwarm) Instantiate(rightLaserTemplate);
+		lasers[1] = Instantiate(rightLaserTemplate);
 		lasers[1].setParentColor(rightLaserColor);
 		
 		planarOffsets = new Vector2[2];

@@ -87,7 +87,7 @@ public class PlayerLaser : GameBehavior {
     /// </summary>
     public float fps {
         get {
-            float beats_per_second = (float) bpm / 60f;
+            float beats_per_second = bpm / 60f;
             return LevelData.kRowsPerBeat * beats_per_second;
         }
     }
