@@ -133,7 +133,7 @@ public class CollectPhase : PhaseManager {
 		}
 		
 		// make sure we hit the goal
-		if (!!laser.GetPathAnimator()) {
+		if (laser.GetPathAnimator()) {
 			laser.GetPathAnimator().AnimationLoopedEvent += new CameraPathAnimator.AnimationLoopedEventHandler(Reset);
 		}
 	}
@@ -146,11 +146,11 @@ public class CollectPhase : PhaseManager {
 		mLastMolecule = null;
 		
 		// count and find last molecule
-		if (!!laser && laser.numBeats > 0) {
+		if (laser && laser.numBeats > 0) {
 			List<Beat> beats = laser.beats;
 			for (int i = 0; i < beats.Count; ++i) {
 				Molecule molecule = beats[i] as Molecule;
-				if (!!molecule) {
+				if (molecule) {
 					mNumTotalMolecules++;
 					// The last molecule is the one with the highest frame, not the last one in the
 					// list, because beat order in the list is not guaranteed to match frame order.
@@ -256,7 +256,7 @@ public class CollectPhase : PhaseManager {
 		HudManager.Instance.HidePhase1EndScreen ();
 		mState = State.Gameplay;
 		mTimer = 0.0f;
-		if (!!laser) {
+		if (laser) {
 			laser.ResetBeats();
 		}
 		
