@@ -209,61 +209,61 @@ public class FXEvent
 	#region Factory
 	/// <summary>
 	/// The module constructor registers itself on e, setting type and the matching field, as the
-	/// AnimEvent and SFXEvent constructors do. The local needs no further use.
+	/// AnimEvent and SFXEvent constructors do.
 	/// </summary>
 	public static FXEvent CreateAnimEvent()
 	{
 		FXEvent e = new FXEvent();
-		AnimEvent animEvent = new AnimEvent(e);
+		new AnimEvent(e);
 		return e;
 	}
 
 	public static FXEvent CreateSFXEvent()
 	{
 		FXEvent e = new FXEvent();
-		SFXEvent sfx = new SFXEvent(e);
+		new SFXEvent(e);
 		return e;
 	}
 
 	public static FXEvent CreatePFXEvent()
 	{
 		FXEvent e = new FXEvent();
-		PFXEvent pfx = new PFXEvent(e);
+		new PFXEvent(e);
 		return e;
 	}
 
 	public static FXEvent CreateVizEvent()
 	{
 		FXEvent e = new FXEvent();
-		VisibilityEvent viz = new VisibilityEvent(e);
+		new VisibilityEvent(e);
 		return e;
 	}
 
 	public static FXEvent CreateCamEvent()
 	{
 		FXEvent e = new FXEvent();
-		CameraEvent cam = new CameraEvent(e);
+		new CameraEvent(e);
 		return e;
 	}
 
 	public static FXEvent CreateEmitEvent()
 	{
 		FXEvent e = new FXEvent();
-		EmissionEvent emit = new EmissionEvent(e);
+		new EmissionEvent(e);
 		return e;
 	}
 
 	public static FXEvent CreatePSFXEvent()
 	{
 		FXEvent e = new FXEvent();
-		PSFXEvent psfxEvent = new PSFXEvent(e);
+		new PSFXEvent(e);
 		return e;
 	}
 
 	public static FXEvent CreateLightEvent()
 	{
 		FXEvent e = new FXEvent();
-		LightEvent light = new LightEvent(e);
+		new LightEvent(e);
 		return e;
 	}
 
