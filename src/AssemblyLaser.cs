@@ -170,10 +170,10 @@ public class AssemblyLaser : PlayerLaser
 	}
 
 	private void initLaserSwarm() {
-		foreach (var player in lasers) {
-			for (int i = 0 ; i < player.getNumSwarmLasers() ; ++i) {
-				setSwarmLaserAngleUnconverged(player , i);
-				player.setSwarmFollow(i , true);
+		foreach (var laser in lasers) {
+			for (int i = 0 ; i < laser.getNumSwarmLasers() ; ++i) {
+				setSwarmLaserAngleUnconverged(laser , i);
+				laser.setSwarmFollow(i , true);
 			}
 		}
 	}
@@ -186,25 +186,25 @@ public class AssemblyLaser : PlayerLaser
 	}
 	public void setConvergenceLevel(int level) {
 		for (int i=0; i<lasers.Length; ++i) {
-			var player = lasers[i];
-			// Levels above the swarm size are skipped for that player, leaving its state
+			var laser = lasers[i];
+			// Levels above the swarm size are skipped for that laser, leaving its state
 			// unchanged.
-			if (level > player.getNumSwarmLasers()) {
+			if (level > laser.getNumSwarmLasers()) {
 				continue;
 			}
-			for (int j = 0; j < player.getNumSwarmLasers(); ++j) {
+			for (int j = 0; j < laser.getNumSwarmLasers(); ++j) {
 				// The first level lasers merge into a tight cluster with the parent colour. The
 				// rest stay spread out on their own arcs.
 				if (j < level) {
-					player.setSwarmColor(j , get_default_parent_laser_color(i) , 1f);
-					player.setSwarmJitterAngle(j , 0f , Mathf.PI * 2f);
-					player.setSwarmJitterRadius(j , 0f , swarmJitterMergedRadius);
-					player.setSwarmFollow(j , false);
+					laser.setSwarmColor(j , get_default_parent_laser_color(i) , 1f);
+					laser.setSwarmJitterAngle(j , 0f , Mathf.PI * 2f);
+					laser.setSwarmJitterRadius(j , 0f , swarmJitterMergedRadius);
+					laser.setSwarmFollow(j , false);
 				} else {
-					player.setSwarmColor(j , get_default_child_laser_color(i) , 1f);
-					setSwarmLaserAngleUnconverged(player , j);
-					player.setSwarmJitterRadius(j , swarmJitterInnerRadius , swarmJitterOuterRadius);
-					player.setSwarmFollow(j , true);
+					laser.setSwarmColor(j , get_default_child_laser_color(i) , 1f);
+					setSwarmLaserAngleUnconverged(laser , j);
+					laser.setSwarmJitterRadius(j , swarmJitterInnerRadius , swarmJitterOuterRadius);
+					laser.setSwarmFollow(j , true);
 				}
 			}
 		}

@@ -52,7 +52,7 @@ public class BeatLayout : MonoBehaviour
     //Note: also initializes beats inside
     public List<Beat> SpawnBeats()
     {
-        var powerLaser = this.GetComponent<PlayerLaser>();
+        var playerLaser = this.GetComponent<PlayerLaser>();
         List<Beat> spawnedBeats = new List<Beat>(beatList.Count);
         for (int i = 0; i < beatList.Count; i++)
         {
@@ -70,7 +70,7 @@ public class BeatLayout : MonoBehaviour
             }
 
             Beat beat = GameObject.Instantiate(b.prefab);
-            beat.Init(powerLaser, b);
+            beat.Init(playerLaser, b);
             spawnedBeats.Add(beat);
         }
 

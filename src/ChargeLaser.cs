@@ -160,9 +160,9 @@ public class ChargeLaser : PlayerLaser {
 	void setSwarmLaserAngleUnconverged(LaserSwarm laser, int i) {
 		// Each swarm laser gets an equal slice of the circle centred on its own angle; with 4
 		// lasers, laser 1 spans 45 to 135 degrees.
-		float totalAngle = 2f * Mathf.PI / laser.getNumSwarmLasers();
-		float angleIncrements = totalAngle * 0.5f;
-		laser.setSwarmJitterAngle(i, totalAngle * i - angleIncrements, totalAngle * i + angleIncrements);
+		float arc = 2f * Mathf.PI / laser.getNumSwarmLasers();
+		float halfArc = arc * 0.5f;
+		laser.setSwarmJitterAngle(i, arc * i - halfArc, arc * i + halfArc);
 	}
 
 	void removeLasers() {

@@ -594,20 +594,20 @@ public class CollectLaser : PlayerLaser {
             return;
         }
 
-        int btnIndex = GetLaserIndex(pad, alias);
-        if (btnIndex < 0) {
+        int laserIndex = GetLaserIndex(pad, alias);
+        if (laserIndex < 0) {
             return;
         }
 
         // The pulse fires for any collect button press, even when the collection below is blocked.
-        controllerLaserData.TriggerLaserPulse(btnIndex);
+        controllerLaserData.TriggerLaserPulse(laserIndex);
 
         int regionIndex = GetButtonRegion(pad, alias);
         if (regionIndex == -1 || regionTimers[regionIndex] > 0 || Game.controlMode != Game.ControlMode.Controller || 
             !allowCollection || GameManager.Instance.paused || GameOptions.debugPerfectMode) {
             return;
         }
-        LaserSwarm laserSwarm = lasers[btnIndex];
+        LaserSwarm laserSwarm = lasers[laserIndex];
         ChildLaser idleLaser = laserSwarm.GetIdleChildLaser();
         if (idleLaser) {
             AttemptCollection(regionIndex, idleLaser, scanRegions[regionIndex].center);

@@ -273,21 +273,21 @@ namespace FingerLasers
 			atrophy.Gamepad gpad = InputManager.Instance.gamepad;
 			if(gpad != null && joy_idx < gpad.numJoysticks)
 			{
-				Vector2 new_left_stick = gpad.GetJoystickAt(joy_idx);
+				Vector2 new_stick = gpad.GetJoystickAt(joy_idx);
 				float delta_magnitude = 0;
 				// Index 0 compares with the stored left value and any other index with the right
 				// one. The stored value is replaced on every call, so the delta covers one frame.
 				if (joy_idx == 0)
 				{
 					// compare against last converted left pos for this frame
-					delta_magnitude = (new_left_stick - controller_data.last_left_pos).magnitude;
-					controller_data.last_left_pos = new_left_stick;
+					delta_magnitude = (new_stick - controller_data.last_left_pos).magnitude;
+					controller_data.last_left_pos = new_stick;
 				}
 				else
 				{
 					// compare against last converted right pos for this frame
-					delta_magnitude = (new_left_stick - controller_data.last_right_pos).magnitude;
-					controller_data.last_right_pos = new_left_stick;
+					delta_magnitude = (new_stick - controller_data.last_right_pos).magnitude;
+					controller_data.last_right_pos = new_stick;
 				}
 	
 				// Result is 0 or 1, not a magnitude, so any stick movement since the last call
