@@ -16,7 +16,7 @@ public class BeatMap : MonoBehaviour
     PlayerLaser mLaser;
     Bounds mBounds;
 
-    bool wantTheThing
+    bool wantBeatMap
     {
         get
         {
@@ -66,7 +66,7 @@ public class BeatMap : MonoBehaviour
 
     void Update()
     {
-        if (!wantTheThing) {
+        if (!wantBeatMap) {
             gameObject.SetActive( false );
             return;
         }

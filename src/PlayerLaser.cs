@@ -65,20 +65,20 @@ public class PlayerLaser : GameBehavior {
     /// lerp 1 gives end.
     /// </summary>
     public static Vector2 EaseInAndOutQuadratic(float lerp, Vector2 start, Vector2 end) {
-        Vector2 docsDelta = end - start;
-        float docsElapsed = lerp * 2;
-        if (docsElapsed < 1)
-            return docsDelta / 2 * docsElapsed * docsElapsed + start;
-        docsElapsed--;
-        return -docsDelta / 2 * (docsElapsed * (docsElapsed - 2) - 1) + start;
+        Vector2 delta = end - start;
+        float elapsed = lerp * 2;
+        if (elapsed < 1)
+            return delta / 2 * elapsed * elapsed + start;
+        elapsed--;
+        return -delta / 2 * (elapsed * (elapsed - 2) - 1) + start;
     }
     public static Vector3 EaseInAndOutQuadratic(float lerp, Vector3 start, Vector3 end) {
-        Vector3 docsDelta = end - start;
-        float docsElapsed = lerp * 2;
-        if (docsElapsed < 1)
-            return docsDelta / 2 * docsElapsed * docsElapsed + start;
-        docsElapsed--;
-        return -docsDelta / 2 * (docsElapsed * (docsElapsed - 2) - 1) + start;
+        Vector3 delta = end - start;
+        float elapsed = lerp * 2;
+        if (elapsed < 1)
+            return delta / 2 * elapsed * elapsed + start;
+        elapsed--;
+        return -delta / 2 * (elapsed * (elapsed - 2) - 1) + start;
     }
 
     /// <summary>
