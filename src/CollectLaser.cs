@@ -81,8 +81,8 @@ public class CollectLaser : PlayerLaser {
         regionSamples = new int[numRegions];
 
 
-        float regionWidth = 2f/(float)numRegionsHorz;
-        float regionHeight = 2f/(float)numRegionsVert;
+        float regionWidth = 2f/numRegionsHorz;
+        float regionHeight = 2f/numRegionsVert;
 
         for (int j = 0; j < numRegionsVert; j++) {
             // Regions tile viewport space from -1 to 1 in rows from the top down, so row 0 has the
@@ -594,20 +594,20 @@ public class CollectLaser : PlayerLaser {
             return;
         }
 
-        int btnIndex = GetLaserIndex(pad, alias);
-        if (btnIndex < 0) {
+        int laserIndex = GetLaserIndex(pad, alias);
+        if (laserIndex < 0) {
             return;
         }
 
         // The pulse fires for any collect button press, even when the collection below is blocked.
-        controllerLaserData.TriggerLaserPulse(btnIndex);
+        controllerLaserData.TriggerLaserPulse(laserIndex);
 
         int regionIndex = GetButtonRegion(pad, alias);
         if (regionIndex == -1 || regionTimers[regionIndex] > 0 || Game.controlMode != Game.ControlMode.Controller || 
             !allowCollection || GameManager.Instance.paused || GameOptions.debugPerfectMode) {
             return;
         }
-        LaserSwarm laserSwarm = lasers[btnIndex];
+        LaserSwarm laserSwarm = lasers[laserIndex];
         ChildLaser idleLaser = laserSwarm.GetIdleChildLaser();
         if (idleLaser) {
             AttemptCollection(regionIndex, idleLaser, scanRegions[regionIndex].center);
@@ -682,7 +682,7 @@ public class CollectLaser : PlayerLaser {
             // The left laser idles offset to the left and the others to the right, with the
             // smoothed stick added on top.
             Vector2 targetPos = ((i == 0) ? -offset : offset) + smoothControllerInput[i];
-            Vector3 headOffset = (Vector3)GetPositionInBeatWindowSpace(targetPos);
+            Vector3 headOffset = GetPositionInBeatWindowSpace(targetPos);
             Vector3 targetSurfacePos = cachedTransform.position + camRot * headOffset;
             lasers[i].updateLaserHeadPosition(camRot, targetSurfacePos);
             lasers[i].trackPosition = targetPos;
