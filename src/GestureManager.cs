@@ -7,7 +7,7 @@ public class GestureManager : MonoBehaviour
     public static Action<int> OnSwipe;
         
     /// <summary>
-    /// Only these two public fields are read in this file.
+    /// Of these three public fields, only swipeThreshold is read in this file.
     /// </summary>
     public static float movementThreshold = .5e-3f; //sum of component deltas
     public static float similarityAngle = Mathf.PI/6; //angle from average direction

@@ -7,7 +7,7 @@ public enum MenuMusicState
 }
 
 /// <summary>
-/// Values are implicit and run from kPreplay at 0 to kDone at 5.
+/// Values are implicit and run from kPreplay at 0 to kInit at 6.
 /// </summary>
 public enum ThreePartMusicState
 {
